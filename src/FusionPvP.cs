@@ -87,6 +87,10 @@ public class WebEventData : LabFusion.Network.Serialization.INetSerializable
     public const byte TrapPlayer = 11;    // A=their bone-local  B=wall  C=wall normal  Life=length  Index=bone  Target=player
     public const byte Ripped = 12;        // Key=the strand torn off  Target=its owner
     public const byte RipLine = 13;       // Index=the owner's hand  Target=owner
+    // WebHand.SyncMode bytes (WebHand.Mode; Holding is sent as PinWait)
+    public const byte ModeNone = 0, ModeShot = 1, ModePinWait = 2, ModeStream = 3;
+    // Layer: a light tether, a strong one, and a two-hand player tie
+    public const byte LayerLight = 0, LayerFired = 2;
 
     public byte Kind;
     public Vector3 A, B, C;
@@ -358,7 +362,7 @@ public static class FusionPvP
                 break;
             case WebEventData.Ripped:
                 // Target names the strand's owner here, not the person it was on.
-                RemoteStrands.Remove(e.Target, e.Key, popIfMine: true);
+                RemoteStrands.Remove(e.Target, e.Key, fall: true);
                 break;
             case WebEventData.RipLine:
                 if (e.Target == Me)
@@ -457,7 +461,7 @@ public static class FusionPvP
             RemoteStrands.Strand s = all[i];
             if (s.Player != me + 1) continue;
             byte owner = s.Owner; ushort key = s.Key;
-            RemoteStrands.Remove(owner, key, popIfMine: true);
+            RemoteStrands.Remove(owner, key, fall: true);
             Send(new WebEventData { Kind = WebEventData.Ripped, Target = owner, Key = key });
         }
         foreach (Pull p in _pulls)
@@ -518,7 +522,7 @@ public static class FusionPvP
 
         if (!down || Time.time - r.PressedAt > 0.8f) return;
         // Only an idle hand that is not holding anything can grab.
-        if (h.State != Hand.Idle || InputGate.Holds(h.Hand)) return;
+        if (h.State != WebHand.Mode.Idle || InputGate.Holds(h.Hand)) return;
         Rip other = ReferenceEquals(r, _rips[0]) ? _rips[1] : _rips[0];
         // The nearest strand or pull within GrabRadius wins. A line the other hand already holds
         // is skipped.
@@ -569,7 +573,7 @@ public static class FusionPvP
             Send(new WebEventData { Kind = WebEventData.RipLine, Target = r.Owner, Index = (byte)r.Side });
         else
         {
-            RemoteStrands.Remove(r.Owner, r.Key, popIfMine: true);
+            RemoteStrands.Remove(r.Owner, r.Key, fall: true);
             Send(new WebEventData { Kind = WebEventData.Ripped, Target = r.Owner, Key = r.Key });
         }
         WebAudio.Snap(at);

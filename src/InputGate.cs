@@ -18,6 +18,9 @@ namespace WebSlinger
         // the pop-up menu or one of its panels is showing
         public static bool MenuOpen { get { Refresh(); return _menu; } }
 
+        // a menu, a 2D UI controller or a laser cursor owns this hand
+        public static bool MenuFor(bool left) => MenuOpen || _uiHand[left ? 0 : 1];
+
         private static void Refresh()
         {
             // results are computed once per frame, however often they are queried.

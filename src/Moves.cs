@@ -265,7 +265,7 @@ namespace WebSlinger
                     // other players' bodies are driven over the network, so a force on
                     // them does nothing — they take a hit instead
                     byte a = Net.PlayerAt(rb, rb.worldCenterOfMass, out byte lpIdx, out Vector3 lpPos);
-                    // Your own body returns SelfBody and is skipped. Other players are hit at 0.7
+                    // A protected (safe) player returns SelfBody and is skipped. Other players are hit at 0.7
                     // of the push, with index a − 1.
                     if (a != Net.NoBody)
                     {

@@ -16,6 +16,8 @@ public static class Net
     static float _nextPrune;
 
     public const byte Protected = 255;
+    // what PlayerAt returns: nobody (or yourself), and a protected player
+    public const byte NoBody = 0, SelfBody = Protected;
 
     public static bool On
     {

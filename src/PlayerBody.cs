@@ -18,6 +18,20 @@ public static class PlayerBody
 
     public static PhysicsRig Rig => BoneLib.Player.PhysicsRig;
 
+    // True while the rig exists; rebuilds the caches when the rig or avatar changes, or every 30 s.
+    public static bool Ready
+    {
+        get
+        {
+            var pr = Rig;
+            if (pr == null) return false;
+            var av = BoneLib.Player.Avatar;
+            nint a = av != null ? av.Pointer : 0;
+            if (pr.Pointer != _rig || a != _avatar || Time.time > _nextRefresh) { _avatar = a; Refresh(pr); }
+            return true;
+        }
+    }
+
     static readonly HashSet<nint> _selfRbs = new();
     static readonly HashSet<nint> _selfCols = new();
     static float _groundKey = float.NaN;

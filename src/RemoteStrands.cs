@@ -38,9 +38,9 @@ namespace WebSlinger
 
         public static void Add(byte owner, WebEventData e)
         {
-            bool fired = e.Kind == FusionMessages.BodyStrand;
+            bool fired = e.Kind == WebEventData.TrapPlayer;
             // Fired strands track a player bone, never an entity, so Entity is forced to 0.
-            bool tie = e.Kind == FusionMessages.WorldTie || (fired && e.Layer == WebEventData.LayerFired);
+            bool tie = e.Kind == WebEventData.Tie || (fired && e.Layer == WebEventData.LayerFired);
             var s = new Strand
             {
                 Owner = owner,

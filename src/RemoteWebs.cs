@@ -75,34 +75,34 @@ namespace WebSlinger
             {
                 switch (e.Kind)
                 {
-                    case FusionMessages.Shot: case FusionMessages.Throw:
+                    case WebEventData.Shot: case WebEventData.ImpactShot:
                     {
                         // The guard keeps the direction division off near-zero vectors. The visual
                         // shot starts 0.12 back along the direction, so a unit direction from A
                         // gives A - 0.12·dir.
                         var t = e.B; float m = t.magnitude;
                         if (m > 0.1f) WebShots.Fire(e.A - t / m * 0.12f, t / m, Vector3.zero,
-                            fast: e.Kind == FusionMessages.Throw, null, visual: true,
+                            fast: e.Kind == WebEventData.ImpactShot, null, visual: true,
                             endless: false, wire: e.Skin);
                         break;
                     }
-                    case FusionMessages.Bridge:
+                    case WebEventData.Bridge:
                         WebBridges.Create(e.A, e.B, e.Layer, sender, e.Id, e.Skin);
                         break;
-                    case FusionMessages.BridgeRemove:
+                    case WebEventData.ClearBridges:
                         WebBridges.RemoveOwner(sender);
                         break;
-                    case FusionMessages.WorldTie:
-                    case FusionMessages.Strand:
+                    case WebEventData.Tie:
+                    case WebEventData.Tether:
                         RemoteStrands.Add(sender, e);
                         break;
-                    case FusionMessages.StrandGone:
+                    case WebEventData.StrandGone:
                         RemoteStrands.Remove(sender, e.Key);
                         break;
-                    case FusionMessages.Bump:
+                    case WebEventData.Zip:
                         WebAudio.Zip(e.A);
                         break;
-                    case FusionMessages.Clear:
+                    case WebEventData.ClearAll:
                         WebBridges.RemoveOwner(sender);
                         RemoteStrands.RemoveOwner(sender);
                         break;

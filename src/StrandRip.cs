@@ -65,7 +65,7 @@ public static class StrandRip
 
         // a fresh press, or a grip that was pressed within the last half second
         if (!(press || (s.GripWas && Time.time - s.PressedAt < 0.5f))) return;
-        if (wh.State != WebHand.WebState.Vial) return;
+        if (wh.State != WebHand.Mode.Idle) return;
         if (InputGate.Holds(hand)) return;
         if (WallMoves.Stuck(wh.Left)) return;
 

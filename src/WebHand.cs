@@ -1011,7 +1011,7 @@ public sealed class WebHand
         _zipping = true;
         _zipUntil = Time.time + 4f;
         WebAudio.Zip(HandPos);
-        Net.Event(Net.Ev.Zip, HandPos);
+        Net.Event(WebEventData.Zip, HandPos);
         Haptics.Pulse(Controller, 0.15f, 0.9f);   // pull
         Stats.Zips++;
     }
@@ -1181,7 +1181,7 @@ public sealed class WebHand
                     _yanked = true;
                     Stats.Yanks++;
                     WebAudio.Zip(hand);
-                    Net.Event(Net.Ev.Zip, hand);
+                    Net.Event(WebEventData.Zip, hand);
                 }
             }
             if (_yanked && Vector3.Distance(Rope.Pivot, hand) < 1.3f && Prefs.AutoCatch)

@@ -1,0 +1,25 @@
+// Stand-in for Il2CppSLZ.Marrow.SceneStreaming (host library API the mod calls).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Rendering;
+using Il2CppInterop.Runtime.InteropTypes;
+using Il2CppInterop.Runtime.InteropTypes.Arrays;
+using Il2CppSLZ.Marrow;
+using Il2CppSLZ.Marrow.Input;
+using Il2CppSLZ.Marrow.Interaction;
+using Il2CppSLZ.VRMK;
+using Il2CppSLZ.Bonelab;
+using Il2CppSLZ.Marrow.Warehouse;
+using BoneLib.BoneMenu;
+using BoneLib.Notifications;
+using MelonLoader;
+using HarmonyLib;
+
+namespace Il2CppSLZ.Marrow.SceneStreaming
+{
+    public partial class SceneStreamer : UnityEngine.MonoBehaviour
+    {
+        public static void Load(Barcode levelBarcode, Barcode loadLevelBarcode) { throw new System.NotImplementedException(); }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Rendering;
+using Il2CppInterop.Runtime.InteropTypes;
+using Il2CppInterop.Runtime.InteropTypes.Arrays;
+using Il2CppSLZ.Marrow;
+using Il2CppSLZ.Marrow.Input;
+using Il2CppSLZ.Marrow.Interaction;
+using Il2CppSLZ.VRMK;
+using Il2CppSLZ.Bonelab;
+using Il2CppSLZ.Marrow.Warehouse;
+using BoneLib.BoneMenu;
+using BoneLib.Notifications;
+using MelonLoader;
+using HarmonyLib;
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat
+    {
+        UInt32 = 1,
+    }
+    public enum ShadowCastingMode
+    {
+        Off = 0,
+    }
+}

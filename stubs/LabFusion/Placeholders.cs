@@ -1,0 +1,1 @@
+namespace LabFusion.Utilities { internal static class Placeholder { } }
