@@ -1,20 +1,5 @@
-// Stand-in for BoneLib.Notifications (host library API the mod calls).
+// Stand-in for BoneLib.Notifications: a popup is printed as "[popup] TITLE: MESSAGE".
 using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
 
 namespace BoneLib.Notifications
 {
@@ -29,7 +14,9 @@ namespace BoneLib.Notifications
     }
     public partial class NotificationText
     {
-        public static implicit operator NotificationText(string text) { throw new System.NotImplementedException(); }
+        public string Text;
+        public static implicit operator NotificationText(string text) => new NotificationText { Text = text };
+        public override string ToString() => Text;
     }
     public enum NotificationType
     {
@@ -37,6 +24,7 @@ namespace BoneLib.Notifications
     }
     public partial class Notifier
     {
-        public static void Send(Notification notification) { throw new System.NotImplementedException(); }
+        public static void Send(Notification notification) =>
+            Console.WriteLine("[popup] " + notification.Title + ": " + notification.Message);
     }
 }

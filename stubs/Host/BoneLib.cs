@@ -1,20 +1,8 @@
-// Stand-in for BoneLib (host library API the mod calls).
+// Stand-in for BoneLib: Player (set by host/ from the rig it builds), Hooking (level events raised by host/), LevelInfo.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
 using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
 
 namespace BoneLib
 {
@@ -22,9 +10,20 @@ namespace BoneLib
     {
         public static Action<LevelInfo> OnLevelLoaded;
         public static Action OnLevelUnloaded;
+
+        public static void RaiseLevelLoaded(LevelInfo info) => Raise(() => OnLevelLoaded?.Invoke(info));
+        public static void RaiseLevelUnloaded() => Raise(() => OnLevelUnloaded?.Invoke());
+
+        // A throwing handler is logged and the level goes on, as in the game.
+        private static void Raise(Action a)
+        {
+            try { a(); }
+            catch (Exception e) { Console.WriteLine("[BoneLib] [Error] " + e); }
+        }
     }
     public partial struct LevelInfo
     {
+        public LevelInfo(string barcode, string title) { this.barcode = barcode; this.title = title; }
         public string barcode;
         public string title;
     }

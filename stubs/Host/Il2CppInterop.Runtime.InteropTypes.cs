@@ -1,26 +1,11 @@
 // Stand-in for Il2CppInterop.Runtime.InteropTypes (host library API the mod calls).
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
-
 namespace Il2CppInterop.Runtime.InteropTypes
 {
     public partial class Il2CppObjectBase
     {
-        public nint Pointer { get; set; }
-        public T TryCast<T>() { throw new System.NotImplementedException(); }
+        static long _next;
+        // A unique native-looking address per object.
+        public nint Pointer { get; set; } = (nint)(0x10000 + 16 * System.Threading.Interlocked.Increment(ref _next));
+        public T TryCast<T>() => this is T t ? t : default;
     }
 }

@@ -1,24 +1,10 @@
-// Stand-in for Il2CppSLZ.Bonelab (host library API the mod calls).
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
+// Stand-in for Il2CppSLZ.Bonelab (the game's menus: UIRig pop-up menu, UI controllers, laser cursors).
 using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
+using UnityEngine;
 
 namespace Il2CppSLZ.Bonelab
 {
-    public partial class LaserCursor : UnityEngine.MonoBehaviour
+    public partial class LaserCursor : MonoBehaviour
     {
         public BaseController activeController;
         public bool cursorHidden;
@@ -26,7 +12,7 @@ namespace Il2CppSLZ.Bonelab
         public bool m_isActive;
         public bool m_IsActiveThisFrame;
     }
-    public partial class PopUpMenuView : UnityEngine.MonoBehaviour
+    public partial class PopUpMenuView : MonoBehaviour
     {
         public MonoBehaviour avatarsPanelView;
         public bool isActive;
@@ -37,11 +23,11 @@ namespace Il2CppSLZ.Bonelab
         public MonoBehaviour preferencesPanelView;
         public MonoBehaviour spawnablesPanelView;
     }
-    public partial class UIControllerInput : UnityEngine.MonoBehaviour
+    public partial class UIControllerInput : MonoBehaviour
     {
         public bool m_IsMenuActive;
     }
-    public partial class UIRig : UnityEngine.MonoBehaviour
+    public partial class UIRig : MonoBehaviour
     {
         public static UIRig Instance { get; set; }
         public UIControllerInput leftUIController;

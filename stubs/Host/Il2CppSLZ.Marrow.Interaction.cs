@@ -1,29 +1,19 @@
-// Stand-in for Il2CppSLZ.Marrow.Interaction (host library API the mod calls).
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
+// Stand-in for Il2CppSLZ.Marrow.Interaction (the game's entities and their bodies).
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
+using UnityEngine;
 
 namespace Il2CppSLZ.Marrow.Interaction
 {
-    public partial class MarrowBody : UnityEngine.MonoBehaviour
+    public partial class MarrowBody : MonoBehaviour
     {
         public MarrowEntity Entity { get; set; }
-        public bool TryGetRigidbody(ref Rigidbody rb) { throw new System.NotImplementedException(); }
+        public bool TryGetRigidbody(ref Rigidbody rb)
+        {
+            rb = GetComponent<Rigidbody>();
+            return rb != null;
+        }
     }
-    public partial class MarrowEntity : UnityEngine.MonoBehaviour
+    public partial class MarrowEntity : MonoBehaviour
     {
         public Il2CppReferenceArray<MarrowBody> Bodies { get; set; }
     }

@@ -1,25 +1,12 @@
-// Stand-in for Il2CppSLZ.Marrow.SceneStreaming (host library API the mod calls).
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
+// Stand-in for Il2CppSLZ.Marrow.SceneStreaming (the game's level loader; host/ does the loading).
 using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
 
 namespace Il2CppSLZ.Marrow.SceneStreaming
 {
     public partial class SceneStreamer : UnityEngine.MonoBehaviour
     {
-        public static void Load(Barcode levelBarcode, Barcode loadLevelBarcode) { throw new System.NotImplementedException(); }
+        // Set by host/: loads the level with this barcode id.
+        public static System.Action<string> Loader;
+        public static void Load(Barcode levelBarcode, Barcode loadLevelBarcode) => Loader?.Invoke(levelBarcode?.ID);
     }
 }

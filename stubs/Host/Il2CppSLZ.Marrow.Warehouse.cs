@@ -1,25 +1,9 @@
-// Stand-in for Il2CppSLZ.Marrow.Warehouse (host library API the mod calls).
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
-
+// Stand-in for Il2CppSLZ.Marrow.Warehouse (the game's content ids).
 namespace Il2CppSLZ.Marrow.Warehouse
 {
-    public partial class Barcode : UnityEngine.MonoBehaviour
+    public partial class Barcode
     {
-        public Barcode(string id) { }
+        public Barcode(string id) { ID = id; }
+        public string ID { get; set; }
     }
 }

@@ -1,24 +1,9 @@
-// Stand-in for Il2CppSLZ.VRMK (host library API the mod calls).
-using System;
-using System.Collections.Generic;
+// Stand-in for Il2CppSLZ.VRMK (the game's avatar: arm length and its humanoid Animator).
 using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
 
 namespace Il2CppSLZ.VRMK
 {
-    public partial class Avatar : UnityEngine.MonoBehaviour
+    public partial class Avatar : MonoBehaviour
     {
         public float _armLength;
         public Animator animator;

@@ -1,25 +1,15 @@
-// Stand-in for MelonLoader.Utils (host library API the mod calls).
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
+// Stand-in for MelonLoader.Utils: MelonEnvironment (UserData folder under the working folder).
+using System.IO;
 
 namespace MelonLoader.Utils
 {
     public partial class MelonEnvironment
     {
-        public static string UserDataDirectory { get; set; }
+        private static string _userData;
+        public static string UserDataDirectory
+        {
+            get => _userData ?? Path.Combine(Directory.GetCurrentDirectory(), "UserData");
+            set => _userData = value;
+        }
     }
 }

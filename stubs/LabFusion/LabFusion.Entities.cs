@@ -1,68 +1,115 @@
-// Stand-in for LabFusion.Entities (LabFusion multiplayer API the mod calls).
-using System;
+// Stand-in for LabFusion.Entities: networked entities (level props and enemies by id, with an
+// owner) and networked players (the peer's rig, built by host/).
 using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
 using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
-using LabFusion.Entities;
-using LabFusion.Player;
 using LabFusion.Network;
-using LabFusion.Network.Serialization;
+using LabFusion.Player;
+using UnityEngine;
 
 namespace LabFusion.Entities
 {
     public partial class EntityIDManager
     {
-        public EntityRegistry RegisteredEntities { get; set; }
+        public EntityRegistry RegisteredEntities { get; } = new EntityRegistry();
     }
     public partial class EntityRegistry
     {
-        public Dictionary<ushort, NetworkEntity> IDEntityLookup { get; set; }
+        public Dictionary<ushort, NetworkEntity> IDEntityLookup { get; } = new();
     }
-    public partial class FusionComponentCache<TSource, TComponent>
+    public partial class FusionComponentCache<TSource, TComponent> where TSource : class
     {
-        public bool TryGet(TSource source, ref TComponent component) { throw new System.NotImplementedException(); }
+        readonly Dictionary<TSource, TComponent> _map = new((IEqualityComparer<TSource>)ReferenceEqualityComparer.Instance);
+        public void Add(TSource source, TComponent component) => _map[source] = component;
+        public bool TryGet(TSource source, ref TComponent component)
+            => source != null && _map.TryGetValue(source, out component);
     }
     public partial interface IMarrowEntityExtender
     {
-        public static FusionComponentCache<MarrowEntity, NetworkEntity> Cache;
+        public static readonly FusionComponentCache<MarrowEntity, NetworkEntity> Cache = new();
         MarrowEntity MarrowEntity { get; }
+    }
+    sealed class MarrowEntityExtender : IMarrowEntityExtender
+    {
+        public MarrowEntity MarrowEntity { get; init; }
     }
     public partial class NetworkEntity
     {
-        public T GetExtender<T>() { throw new System.NotImplementedException(); }
-        public ushort ID { get; set; }
-        public bool IsOwner { get; set; }
-        public bool IsOwnerLocked { get; set; }
-        public bool IsRegistered { get; set; }
+        readonly object _extender;
+        public NetworkEntity(ushort id, MarrowEntity entity, byte owner)
+        {
+            ID = id; OwnerID = owner;
+            _extender = new MarrowEntityExtender { MarrowEntity = entity };
+        }
+        public T GetExtender<T>() => _extender is T t ? t : default;
+        public ushort ID { get; }
+        public byte OwnerID { get; set; }
+        public bool IsOwner => OwnerID == PlayerIDManager.LocalSmallID;
+        public bool IsOwnerLocked => false;
+        public bool IsRegistered => true;
     }
     public partial class NetworkEntityManager
     {
-        public static EntityIDManager IDManager { get; set; }
-        public static void TakeOwnership(NetworkEntity entity) { throw new System.NotImplementedException(); }
+        public static EntityIDManager IDManager { get; } = new EntityIDManager();
+
+        public static void TakeOwnership(NetworkEntity entity)
+        {
+            if (!NetworkInfo.HasServer || entity == null || entity.IsOwner) return;
+            entity.OwnerID = PlayerIDManager.LocalSmallID;
+            ushort id = entity.ID;
+            FusionWire.Queue(FusionWire.Own, w => w.Write(id), "own entity " + id);
+        }
+
+        public static NetworkEntity Register(MarrowEntity entity, ushort id, byte owner)
+        {
+            var ne = new NetworkEntity(id, entity, owner);
+            IDManager.RegisteredEntities.IDEntityLookup[id] = ne;
+            IMarrowEntityExtender.Cache.Add(entity, ne);
+            return ne;
+        }
+
+        // the entity's place in the level, the same in both processes
+        public static string PathOf(Component c)
+        {
+            string p = c.gameObject.name;
+            for (var t = c.transform.parent; !ReferenceEquals(t, null); t = t.parent) p = t.gameObject.name + "/" + p;
+            return p;
+        }
+        public static MarrowEntity FindByPath(string path)
+        {
+            foreach (var me in Object.FindObjectsOfType<MarrowEntity>())
+                if (PathOf(me) == path) return me;
+            return null;
+        }
     }
     public partial class NetworkPlayer
     {
-        public bool HasRig { get; set; }
-        public PlayerID PlayerID { get; set; }
-        public static IReadOnlyList<NetworkPlayer> Players { get; set; }
-        public RigRefs RigRefs { get; set; }
+        static readonly List<NetworkPlayer> _players = new();
+        public static NetworkPlayer Add(PlayerID id, RigManager rig)
+        {
+            var np = new NetworkPlayer { PlayerID = id, RigRefs = new RigRefs { RigManager = rig } };
+            _players.Add(np);
+            return np;
+        }
+        public bool HasRig => RigRefs.RigManager != null;
+        public PlayerID PlayerID { get; private set; }
+        public static IReadOnlyList<NetworkPlayer> Players => _players;
+        public RigRefs RigRefs { get; private set; }
     }
     public partial class NetworkPlayerManager
     {
-        public static bool TryGetPlayer(byte smallId, out NetworkPlayer player) { throw new System.NotImplementedException(); }
-        public static bool TryGetPlayer(RigManager rigManager, out NetworkPlayer player) { throw new System.NotImplementedException(); }
+        public static bool TryGetPlayer(byte smallId, out NetworkPlayer player)
+        {
+            foreach (var np in NetworkPlayer.Players)
+                if (np.PlayerID.SmallID == smallId) { player = np; return true; }
+            player = null; return false;
+        }
+        public static bool TryGetPlayer(RigManager rigManager, out NetworkPlayer player)
+        {
+            foreach (var np in NetworkPlayer.Players)
+                if (rigManager != null && ReferenceEquals(np.RigRefs.RigManager, rigManager)) { player = np; return true; }
+            player = null; return false;
+        }
     }
     public partial class RigRefs
     {
