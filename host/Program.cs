@@ -47,10 +47,11 @@ public static class Program
         BoneLib.Player.RightHand = Player.RightH;
         BoneLib.Player.LeftController = Player.LeftC;
         BoneLib.Player.RightController = Player.RightC;
-        Report.Baseline();
-        SceneStreamer.Loader = id => Script.LoadLevel(id, id);
+        string level = null;
+        SceneStreamer.Loader = id => level = id;   // loaded at the start of the next frame
 
         if (role != null) { Fusion = true; FusionLink.Start(role, port); }
+        Report.Baseline();
         foreach (var m in melons) MelonLoaderHost.Register(new MelonInfoAttribute(typeof(object), m, "1.0.0", "test"));
         MelonLoaderHost.Load(Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, "WebSlinger.dll")));
         Hooking.RaiseLevelLoaded(new LevelInfo("host.level.test", "Test Level"));
@@ -61,9 +62,11 @@ public static class Program
             float t = frame * Dt;
             Time.frameCount = frame;
             Time.time = Time.fixedTime = Time.unscaledTime = Time.realtimeSinceStartup = t;
+            if (level != null) { Script.LoadLevel(level, level); level = null; }
             while (next < cmds.Count && cmds[next].Time <= t + 1e-4f)
                 if (!Script.Run(cmds[next++])) return 0;
             if (next >= cmds.Count) return 0;
+            Player.Tick(Dt);
             if (Fusion) FusionLink.Frame();
             Time.inFixedTimeStep = true;
             MelonLoaderHost.FixedUpdate();

@@ -43,6 +43,7 @@ public static class Report
         foreach (var lr in UnityEngine.Object.FindObjectsOfType<LineRenderer>())
             if (lr != null && lr.positionCount > 0)
                 sb.AppendLine($"line {lr.gameObject.name} {lr.positionCount} {V(lr.GetPosition(0))} -> {V(lr.GetPosition(lr.positionCount - 1))}");
+        Looks.Print(sb);
         foreach (var j in UnityEngine.Object.FindObjectsOfType<Joint>())
         {
             if (j == null) continue;

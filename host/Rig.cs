@@ -102,8 +102,28 @@ public sealed class Rig
     public void Aim(bool left, Vector3? pos, Vector3? dir)
     {
         var t = (left ? LeftC : RightC).transform;
-        if (pos.HasValue) t.localPosition = pos.Value;
+        if (pos.HasValue) { t.localPosition = pos.Value; _moves[left ? 0 : 1] = null; }
         if (dir.HasValue) t.localRotation = Quaternion.LookRotation(dir.Value.normalized);
+    }
+
+    // Moves a controller to pos over the given seconds, as a real arm does.
+    public void MoveHand(bool left, Vector3 pos, float seconds)
+    {
+        var from = (left ? LeftC : RightC).transform.localPosition;
+        _moves[left ? 0 : 1] = (from, pos, 0f, Mathf.Max(seconds, 1e-3f));
+    }
+    readonly (Vector3 from, Vector3 to, float t, float len)?[] _moves = new (Vector3, Vector3, float, float)?[2];
+
+    // Advances the controllers' moves by one frame.
+    public void Tick(float dt)
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            if (_moves[i] is not { } m) continue;
+            m.t = Mathf.Min(m.t + dt, m.len);
+            Aim(i == 0, Vector3.Lerp(m.from, m.to, m.t / m.len), null);
+            _moves[i] = m.t >= m.len ? null : m;
+        }
     }
 
     public void Look(Vector3 dir) => Head.localRotation = Quaternion.LookRotation(dir.normalized);

@@ -1,4 +1,9 @@
 // The script: one command per line, `TIME command...` (seconds; `#` starts a comment). Values hold until changed.
+//   left|right trigger V | grip V | aim X Y Z (forward, world) | hand X Y Z [SECONDS] (from the feet, world axes)
+//   left|right grab prop|gun|none      head X Y Z (look)      a|b|x|y down|up (X/Y: left controller)
+//   stick left|right X Y      touchpad left|right X Y [press]      curl left|right V      controller quest|index
+//   gamemenu open|close      menu "PATH" VALUE      press "PATH"      level load BARCODE [TITLE] | level unload
+//   teleport X Y Z (feet)      light INTENSITY (the sun)      print      end
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -63,6 +68,7 @@ public static class Script
                     else { Console.WriteLine("[host] level unloaded"); Hooking.RaiseLevelUnloaded(); }
                     break;
                 case "teleport": R.Teleport(V(a, 1)); break;
+                case "light": Looks.Light(F(a[1])); break;
                 case "print": Report.Print(); break;
                 case "end": return false;
                 default: throw new FormatException("unknown command");
@@ -88,7 +94,9 @@ public static class Script
             case "trigger": k.Trigger = F(a[2]); break;
             case "grip": k.Grip = F(a[2]); break;
             case "aim": R.Aim(left, null, V(a, 2)); break;
-            case "hand": R.Aim(left, V(a, 2), null); break;
+            case "hand":
+                if (a.Length > 5) R.MoveHand(left, V(a, 2), F(a[5])); else R.Aim(left, V(a, 2), null);
+                break;
             case "grab": Grab(left ? R.LeftH : R.RightH, a[2]); break;
             default: throw new FormatException("unknown hand command");
         }

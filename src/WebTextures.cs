@@ -8,23 +8,23 @@ namespace WebSlinger;
 /// </summary>
 public static class WebTextures
 {
-    private static readonly Dictionary<(int, int, int), Texture2D> _cache = new();
+    private static readonly Dictionary<(string, int, int), Texture2D> _cache = new();
     private const float Tau = (float)Math.PI * 2f;
-    public static Texture2D Strand(int skin) => Get(0, skin, 0, 128, 32, StrandPx);
-    public static Texture2D Cable(int skin) => Get(1, skin, 0, 128, 32, CablePx);
-    public static Texture2D Fibre(int skin) => Get(2, skin, 0, 64, 16, FibrePx);
-    public static Texture2D Splat(int skin, int seed) => Get(3, skin, seed, 128, 128, SplatPx);
-    public static Texture2D AimIcon() => Get(4, 0, 0, 64, 64, AimPx);
+    public static Texture2D Strand(int skin) => Get("Strand", skin, 0, 128, 32, StrandPx);
+    public static Texture2D Cable(int skin) => Get("Cable", skin, 0, 128, 32, CablePx);
+    public static Texture2D Fibre(int skin) => Get("Fibre", skin, 0, 64, 16, FibrePx);
+    public static Texture2D Splat(int skin, int seed) => Get("Splat", skin, seed, 128, 128, SplatPx);
+    public static Texture2D AimIcon() => Get("AimIcon", -1, 0, 64, 64, AimPx);
     private delegate Color Pixel(WebSkinStyle s, System.Random rnd, float u, float v);
-    private static Texture2D Get(int kind, int skin, int seed, int w, int h, Pixel px)
+    private static Texture2D Get(string kind, int skin, int seed, int w, int h, Pixel px)
     {
         if (_cache.TryGetValue((kind, skin, seed), out Texture2D t) && t != null)
         {
             return t;
         }
         WebSkinStyle s = WebSkins.Get(skin);
-        // One generator per texture: each pixel function draws its own layout from it first.
-        System.Random rnd = new System.Random(kind * 7919 + skin * 104729 + seed);
+        // One generator per texture, handed only to the first pixel, which draws the layout from it.
+        System.Random rnd = new System.Random(kind.Length * 7919 + skin * 104729 + seed);
         Color32[] cols = new Color32[w * h];
         for (int y = 0; y < h; y++)
         {
@@ -36,7 +36,8 @@ public static class WebTextures
         t = new Texture2D(w, h, TextureFormat.RGBA32, false);
         t.SetPixels32(cols);
         t.Apply();
-        t.name = "Web " + (kind switch { 0 => "Strand", 1 => "Cable", 2 => "Fibre", 3 => "Splat", _ => "AimIcon" }) + " " + s.Name;
+        // The aim icon (skin -1) is white for every skin.
+        t.name = "Web " + kind + (skin < 0 ? "" : " " + s.Name);
         t.hideFlags = HideFlags.DontUnloadUnusedAsset;
         _cache[(kind, skin, seed)] = t;
         return t;

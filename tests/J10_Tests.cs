@@ -14,6 +14,6 @@ public class J10_Tests
 1.5 print
 ");
         Assert.Matches(@"hand right Flying", o);
-        Assert.Matches(@"hand right Attached anchor \([-0-9.]+, [0-9.]+, 25\.00\)", o);
+        Assert.Matches(@"hand right Attached at \(.*?\) anchor \([-0-9.]+, [0-9.]+, 25\.00\)", o);
     }
 }

@@ -1,28 +1,14 @@
-using System;
-using System.Collections.Generic;
-using UnityEngine;
-using UnityEngine.Rendering;
-using Il2CppInterop.Runtime.InteropTypes;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppSLZ.Marrow;
-using Il2CppSLZ.Marrow.Input;
-using Il2CppSLZ.Marrow.Interaction;
-using Il2CppSLZ.VRMK;
-using Il2CppSLZ.Bonelab;
-using Il2CppSLZ.Marrow.Warehouse;
-using BoneLib.BoneMenu;
-using BoneLib.Notifications;
-using MelonLoader;
-using HarmonyLib;
-
+// Stand-in for UnityEngine.Rendering: the index format and shadow mode enums the mod sets on meshes and renderers.
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat
     {
+        UInt16 = 0,
         UInt32 = 1,
     }
     public enum ShadowCastingMode
     {
         Off = 0,
+        On = 1,
     }
 }

@@ -53,8 +53,7 @@ namespace UnityEngine
         internal void Pose()
         {
             var t = transform;
-            Vector3 s = Vector3.one;
-            for (var p = t; p is not null; p = p.parent) { var l = p.localScale; s = new Vector3(s.x * l.x, s.y * l.y, s.z * l.z); }
+            Vector3 s = t.lossyScale;
             s = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z));
             q = t.rotation; iq = Quaternion.Inverse(q);
             Shape(t, s);

@@ -142,13 +142,10 @@ namespace UnityEngine
         string MainColor => HasProperty("_BaseColor") ? "_BaseColor" : "_Color";
         public Color color { get => GetColor(MainColor); set => SetColor(MainColor, value); }
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
         public bool HasProperty(string name) => shader != null && shader.Props.Contains(name);
         public int renderQueue { get; set; } = 2000;
         public Color GetColor(string name) => _props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
-        public float GetFloat(string name) => _props.TryGetValue(name, out var v) ? Convert.ToSingle(v) : 0f;
         public Texture GetTexture(string name) => _props.TryGetValue(name, out var v) ? v as Texture : null;
-        public string GetTag(string tag) => _props.TryGetValue("tag:" + tag, out var v) ? (string)v : "";
         public void SetColor(string name, Color value) => _props[name] = value;
         public void SetFloat(string name, float value) => _props[name] = value;
         public void SetInt(string name, int value) => _props[name] = value;
@@ -157,14 +154,13 @@ namespace UnityEngine
     }
     public partial class Mesh : Object
     {
-        Vector3[] _v; Vector2[] _uv; Color[] _c; Vector3[] _n;
+        Vector3[] _v; Vector2[] _uv; Color[] _c;
         readonly List<int[]> _sub = new() { Array.Empty<int>() };
         public Mesh() { }
         public Bounds bounds { get; set; }
-        public void Clear() { _v = null; _uv = null; _c = null; _n = null; _sub.Clear(); _sub.Add(Array.Empty<int>()); }
+        public void Clear() { _v = null; _uv = null; _c = null; _sub.Clear(); _sub.Add(Array.Empty<int>()); }
         public Il2CppStructArray<Color> colors { get => RenderData.Wrap(_c); set => _c = RenderData.Copy(value); }
         public IndexFormat indexFormat { get; set; }
-        public Il2CppStructArray<Vector3> normals => RenderData.Wrap(_n);
         public int vertexCount => _v?.Length ?? 0;
         public void RecalculateBounds()
         {
@@ -177,19 +173,8 @@ namespace UnityEngine
             }
             bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
         }
-        // Area-weighted face normals summed per vertex.
-        public void RecalculateNormals()
-        {
-            if (_v == null) return;
-            _n = new Vector3[_v.Length];
-            foreach (var t in _sub)
-                for (int i = 0; i + 2 < t.Length; i += 3)
-                {
-                    var f = Vector3.Cross(_v[t[i + 1]] - _v[t[i]], _v[t[i + 2]] - _v[t[i]]);
-                    _n[t[i]] += f; _n[t[i + 1]] += f; _n[t[i + 2]] += f;
-                }
-            for (int i = 0; i < _n.Length; i++) _n[i] = _n[i].normalized;
-        }
+        // Normals are only for shading, which nothing here does.
+        public void RecalculateNormals() { }
         public int[] GetTriangles(int submesh) => (int[])_sub[submesh].Clone();
         public void SetTriangles(Il2CppStructArray<int> triangles, int submesh)
         {
@@ -223,7 +208,7 @@ namespace UnityEngine
         Material[] _mats = Array.Empty<Material>();
         public bool enabled { get; set; } = true;
         public bool receiveShadows { get; set; } = true;
-        public ShadowCastingMode shadowCastingMode { get; set; }
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public Material sharedMaterial
         {
             get => _mats.Length > 0 ? _mats[0] : null;
@@ -249,7 +234,7 @@ namespace UnityEngine
     }
     public partial class ScreenCapture
     {
-        public const int Width = 1280, Height = 720;
+        const int Width = 1280, Height = 720;
         // The headset view: the main camera's blank frame.
         public static void CaptureScreenshot(string filename)
         {
@@ -290,8 +275,8 @@ namespace UnityEngine
             this.width = width; this.height = height; format = textureFormat;
             Pixels = new Color32[width * height];
         }
-        public bool isReadable { get; private set; } = true;
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
+        bool _readable = true;
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) _readable = false; }
         public void Apply() { }
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
         // Copies from RenderTexture.active; source rows start at the bottom, as in Unity.
@@ -308,7 +293,7 @@ namespace UnityEngine
         }
         public void SetPixels32(Il2CppStructArray<Color32> colors)
         {
-            if (!isReadable) throw new InvalidOperationException("Texture2D is not readable");
+            if (!_readable) throw new InvalidOperationException("Texture2D is not readable");
             var c = RenderData.Copy(colors);
             if (c.Length != Pixels.Length) throw new ArgumentException("SetPixels32: wrong pixel count");
             Pixels = c;
