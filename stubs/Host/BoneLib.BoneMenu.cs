@@ -64,6 +64,8 @@ namespace BoneLib.BoneMenu
         public static Page Root { get; } = new Page { Name = "BoneMenu" };
         public List<Element> Elements { get; } = new List<Element>();
         public int MaxElements { get; set; }
+        // Opening a page shows what is on it.
+        public override void Press() { Console.WriteLine("[menu] " + Name + "/"); Console.Write(Menu.Dump(this, "  ")); }
 
         private T Add<T>(T e, string name, Color color) where T : Element
         {
@@ -106,7 +108,7 @@ namespace BoneLib.BoneMenu
         private static bool Match(Element e, string path) => e != null && (path == e.Name ||
             path.EndsWith("/" + e.Name) && Match(e.Parent, path[..^(e.Name.Length + 1)]));
 
-        public static string Dump(Page p = null)
+        public static string Dump(Page p = null, string indent = "")
         {
             var sb = new StringBuilder();
             void Walk(Page page, string indent)
@@ -119,7 +121,7 @@ namespace BoneLib.BoneMenu
                     else sb.AppendLine();
                 }
             }
-            Walk(p ?? Page.Root, "");
+            Walk(p ?? Page.Root, indent);
             return sb.ToString();
         }
     }

@@ -49,10 +49,22 @@ namespace UnityEngine
             if (clip == null) return;
             _playing = true;
             _end = Time.time + clip.length / System.Math.Max(System.Math.Abs(pitch), 0.01f);
+            Played.Add(Line("sound"));
+        }
+
+        /// <summary>For host/'s print: the looping sounds playing now, as they sound now.</summary>
+        public static IEnumerable<string> Loops()
+        {
+            foreach (var s in FindObjectsOfType<AudioSource>())
+                if (s != null && s.loop && s.isPlaying) yield return s.Line("playing");
+        }
+
+        private string Line(string what)
+        {
             Vector3 p = transform != null ? transform.position : default;
-            Played.Add(string.Format(CultureInfo.InvariantCulture,
-                "sound {0} at ({1:F1}, {2:F1}, {3:F1}) vol {4:F2} pitch {5:F2} len {6:F2}s loop {7}",
-                clip.name, p.x, p.y, p.z, volume, pitch, clip.length, loop));
+            return string.Format(CultureInfo.InvariantCulture,
+                "{0} {1} at ({2:F1}, {3:F1}, {4:F1}) vol {5:F2} pitch {6:F2} len {7:F2}s loop {8}",
+                what, clip.name, p.x, p.y, p.z, volume, pitch, clip.length, loop);
         }
 
         public void Stop() => _playing = false;

@@ -245,7 +245,6 @@ namespace UnityEngine
             }
             js.RemoveRange(k, js.Count - k);
 
-            Dirty();
             var live = Live();
             for (int i = 0; i < _bodies.Count; i++)
             {
@@ -303,7 +302,7 @@ namespace UnityEngine
             for (int i = 0; i < _joints.Count; i++)
             {
                 var j = _joints[i];
-                if (j.enableCollision || j == null) continue;
+                if (j == null || j.enableCollision) continue;
                 var jb = j.Body; var cb = j.connectedBody;
                 if ((jb == a && cb == b) || (jb == b && cb == a)) return true;
             }

@@ -52,7 +52,7 @@ namespace LabFusion.Network.Serialization
         }
         public void SerializeValue(ref Quaternion value)
         {
-            throw new System.NotImplementedException(); // TODO(H8) once Quaternion has x,y,z,w
+            SerializeValue(ref value.x); SerializeValue(ref value.y); SerializeValue(ref value.z); SerializeValue(ref value.w);
         }
     }
 }
