@@ -84,8 +84,8 @@ public static class AcroCamera
         var root = headset != null ? headset.parent : null;
         if (root == null) return false;
 
-        // The same root keeps the pivot already in place.
-        if (_pivot != null && _root == root) return true;
+        // The same root keeps the pivot already in place; once moved, the headset's parent is the pivot itself.
+        if (_pivot != null && (_root == root || root == _pivot)) return true;
         if (_pivot != null) Restore();   // a different rig, e.g. a new character
 
         _root = root;

@@ -162,16 +162,23 @@ public static class WebAudio
 
     private static float Sweep(float from, float to, float t, float len) =>
         Mathf.Sin(2f * Mathf.PI * (from * t + (to - from) * t * t / (2f * len)));
+    private static float Tone(float hz, float t) => Sweep(hz, hz, t, 1f);
 
     // t = seconds, u = 0..1 through the clip, n = noise smoothed by `soft` (1 = white).
     private static Dictionary<string, AudioClip> Synthesize() => new()
     {
-        ["thwip"] = Synth("thwip", 0.25f, 0.6f, (t, u, n) => Sweep(2400f, 500f, t, 0.25f) * Mathf.Pow(1f - u, 2f) * 0.6f + n * Mathf.Pow(1f - u, 3f) * 0.4f),
-        ["zip"] = Synth("zip", 0.4f, 0.4f, (t, u, n) => (Sweep(300f, 1400f, t, 0.4f) * 0.5f + n * 0.3f) * Mathf.Sin(Mathf.PI * u)),
-        ["splat"] = Synth("splat", 0.3f, 0.3f, (t, u, n) => n * Mathf.Pow(1f - u, 4f) + Mathf.Sin(2f * Mathf.PI * 90f * t) * Mathf.Pow(1f - u, 2f) * 0.4f),
-        ["bridge"] = Synth("bridge", 0.6f, 1f, (t, u, n) => (Mathf.Sin(2f * Mathf.PI * 110f * t) + 0.5f * Mathf.Sin(2f * Mathf.PI * 220f * t) + 0.25f * Mathf.Sin(2f * Mathf.PI * 330f * t)) * Mathf.Exp(-5f * u) * 0.5f),
-        ["snap"] = Synth("snap", 0.15f, 1f, (t, u, n) => n * Mathf.Pow(1f - u, 6f) * 0.7f + Sweep(900f, 200f, t, 0.15f) * Mathf.Pow(1f - u, 3f) * 0.4f),
-        ["swing"] = Synth("swing", 0.5f, 0.15f, (t, u, n) => n * 2f * Mathf.Pow(Mathf.Sin(Mathf.PI * u), 2f)),
+        ["thwip"] = Synth("thwip", 0.25f, 0.6f, (t, u, n) =>
+            Sweep(2400f, 500f, t, 0.25f) * Mathf.Pow(1f - u, 2f) * 0.6f + n * Mathf.Pow(1f - u, 3f) * 0.4f),
+        ["zip"] = Synth("zip", 0.4f, 0.4f, (t, u, n) =>
+            (Sweep(300f, 1400f, t, 0.4f) * 0.5f + n * 0.3f) * Mathf.Sin(Mathf.PI * u)),
+        ["splat"] = Synth("splat", 0.3f, 0.3f, (t, u, n) =>
+            n * Mathf.Pow(1f - u, 4f) + Tone(90f, t) * Mathf.Pow(1f - u, 2f) * 0.4f),
+        ["bridge"] = Synth("bridge", 0.6f, 1f, (t, u, n) =>
+            (Tone(110f, t) + 0.5f * Tone(220f, t) + 0.25f * Tone(330f, t)) * Mathf.Exp(-5f * u) * 0.5f),
+        ["snap"] = Synth("snap", 0.15f, 1f, (t, u, n) =>
+            n * Mathf.Pow(1f - u, 6f) * 0.7f + Sweep(900f, 200f, t, 0.15f) * Mathf.Pow(1f - u, 3f) * 0.4f),
+        ["swing"] = Synth("swing", 0.5f, 0.15f, (t, u, n) =>
+            n * 2f * Mathf.Pow(Mathf.Sin(Mathf.PI * u), 2f)),
         ["wind"] = Synth("wind", 1f, 0.05f, (t, u, n) => n * 3f),
     };
 

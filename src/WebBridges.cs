@@ -298,7 +298,7 @@ namespace WebSlinger
         private static Vector3 CableAt(Bridge br, float u, float t)
         {
             // Cables pinch in toward the anchors and sag most at mid-span.
-            float body = Mathf.Sin(Mathf.Clamp01(t) * Mathf.PI); float width = Mathf.Lerp(0.28f, 1f, Mathf.Sqrt(body));
+            float body = Mathf.Sin(Mathf.Clamp01(t) * Mathf.PI); float width = Mathf.Lerp(0.28f, 1f, Mathf.Sqrt(Mathf.Max(body, 0f)));
             // The outer cables ride up to 7.5 cm above the deck line at mid-span, plus up to 1.2
             // cm per cable. At the anchors body is 0, so all of this vanishes.
             float sag = (Mathf.Abs(u) * 0.075f + Mathf.Sin(br.Seed * 3.1f + u * 7.7f) * 0.012f) * body;

@@ -1,0 +1,56 @@
+// Sounds (issue 4, J48): volume from the Sound page, the user's own WAVs, and the WAV reader's error path.
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebSlinger.Tests;
+
+public class AudioTests
+{
+    const string Shots = @"
+0 right aim 0 0.9 0.6
+0.1 right trigger 1
+0.5 print
+0.6 right trigger 0
+1.0 menu ""Sound/Volume"" 0.5
+1.1 right trigger 1
+1.5 print
+";
+
+    static void Put(string dir, byte[] wav)
+    {
+        var d = Path.Combine(dir, "UserData", "DynamicSpiderMan", "Sounds");
+        Directory.CreateDirectory(d);
+        File.WriteAllBytes(Path.Combine(d, "thwip.wav"), wav);
+    }
+
+    // A 16-bit stereo PCM WAV of `frames` frames at 44.1 kHz.
+    static byte[] Wav(int frames)
+    {
+        var m = new MemoryStream();
+        var w = new BinaryWriter(m);
+        w.Write("RIFF"u8); w.Write(36 + frames * 4); w.Write("WAVEfmt "u8); w.Write(16);
+        w.Write((short)1); w.Write((short)2); w.Write(44100); w.Write(44100 * 4); w.Write((short)4); w.Write((short)16);
+        w.Write("data"u8); w.Write(frames * 4);
+        for (int i = 0; i < frames * 2; i++) w.Write((short)(i % 200 * 100));
+        return m.ToArray();
+    }
+
+    [Fact]
+    public void J48_SoundsFollowVolumeAndOwnFiles()
+    {
+        var o = HostRun.Run(Shots, dir => Put(dir, Wav(22050))).Split("-- t=");
+        Assert.Matches(@"sound thwip at .* vol 0\.90 pitch 1\.00 len 0\.50s", o[1]);
+        Assert.Matches(@"sound splat at .* vol 0\.40 ", o[1]);
+        Assert.Matches(@"sound thwip at .* vol 0\.45 .* len 0\.50s", o[2]);
+        Assert.Matches(@"sound splat at .* vol 0\.20 ", o[2]);
+    }
+
+    [Fact]
+    public void J48_BrokenWavWarnsOnceAndKeepsClip()
+    {
+        var o = HostRun.Run(Shots, dir => Put(dir, Wav(100)[..30]));
+        Assert.Single(Regex.Matches(o, @"\[Warning\] Sound .*thwip\.wav skipped"));
+        Assert.Matches(@"sound thwip at .* vol 0\.90 pitch 1\.00 len 0\.25s", o);
+    }
+}
