@@ -59,6 +59,7 @@ public static class Report
         sb.AppendLine($"fingers left {F(r.Art.LeftAnimatorHand)} right {F(r.Art.RightAnimatorHand)}");
         if (Level.Menu.popUpMenu.m_IsActivated) sb.AppendLine("game menu open");
         foreach (var s in AudioSource.Played) sb.AppendLine(s);
+        foreach (var s in AudioSource.Loops()) sb.AppendLine(s);
         AudioSource.Played.Clear();
         foreach (var s in BaseController.Buzzes) sb.AppendLine(s);
         BaseController.Buzzes.Clear();

@@ -8,7 +8,7 @@ namespace HostApp;
 
 public sealed class Rig
 {
-    public const float PelvisHeight = 0.95f, HeadHeight = 1.65f, FootRadius = 0.15f;
+    public const float PelvisHeight = 0.95f, HeadHeight = 1.65f, FootRadius = 0.15f, WalkSpeed = 3f;
     const int Layer = 8;   // the player's own layer, kept apart from the level's 0
 
     public RigManager Manager;
@@ -124,6 +124,17 @@ public sealed class Rig
             Aim(i == 0, Vector3.Lerp(m.from, m.to, m.t / m.len), null);
             _moves[i] = m.t >= m.len ? null : m;
         }
+        Walk();
+    }
+
+    // The game's locomotion: on the ground the left stick walks the body the way the head faces.
+    void Walk()
+    {
+        var s = LeftC.Stick;
+        if (s.magnitude < 0.15f || !Physics.Raycast(Feet + Vector3.up * 0.25f, Vector3.down, out _, 0.45f, ~(1 << Layer), QueryTriggerInteraction.Ignore)) return;
+        var f = Head.forward; f.y = 0f; f.Normalize();
+        var w = (f * s.y + Vector3.Cross(Vector3.up, f) * s.x) * WalkSpeed;
+        Pelvis.velocity = new Vector3(w.x, Pelvis.velocity.y, w.z);
     }
 
     public void Look(Vector3 dir) => Head.localRotation = Quaternion.LookRotation(dir.normalized);

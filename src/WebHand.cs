@@ -1234,9 +1234,9 @@ public sealed class WebHand
 
             // Held overstretched too long, or far too much at once: it snaps.
             float over = Vector3.Distance(hand, Rope.Pivot) - Rope.FreeLength;
-            // Snaps after 0.6 s stretched more than 1.2 m, or at once past 4 m.
+            // Snaps after 0.6 s stretched more than 1.2 m, or at once past 4 m; a zip reels ahead of the player, so not then.
             _stretchTime = over > 1.2f ? _stretchTime + dt : 0f;
-            if (_stretchTime > 0.6f || over > 4f)
+            if (!_zipping && (_stretchTime > 0.6f || over > 4f))
             {
                 Release(false);
                 Stats.Snapped++;

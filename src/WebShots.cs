@@ -195,7 +195,6 @@ public static class WebShots
     {
         ushort key = 0;
         dist = reach;
-        System.Console.WriteLine("DBG near " + p + " n=" + list.Count);
         foreach (var s in list)
         {
             var P = s.View.Strand.P;
@@ -205,6 +204,7 @@ public static class WebShots
                 if (d <= dist) { dist = d; key = s.Key; }
             }
         }
+        System.Console.WriteLine("DBG near " + p + " d=" + dist + " " + (list.Count>0? string.Join("|", list[0].View.Strand.P)+" c="+StrandRip.Closest(list[0].View.Strand.P[0],list[0].View.Strand.P[17],p):""));
         return key;
     }
 
