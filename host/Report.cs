@@ -35,6 +35,7 @@ public static class Report
                 sb.Append($" anchor {V(w.Rope.Anchor)} length {w.Rope.Length:0.00} wraps {w.Rope.Wraps}{(w.HeldByGrip ? " by-grip" : "")}");
             if (w.State == WebHand.Mode.Flying) sb.Append($" tip {V(w.Tip)}");
             sb.AppendLine();
+            if (w.State == WebHand.Mode.Attached && w.Rope.Wraps > 0) sb.AppendLine($"wrap {n} {string.Join(" ", w.Rope.Points.Skip(1).Select(V))}");
         }
         var counts = new SortedDictionary<string, int>(StringComparer.Ordinal);
         foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
@@ -44,6 +45,9 @@ public static class Report
             if (lr != null && lr.positionCount > 0)
                 sb.AppendLine($"line {lr.gameObject.name} {lr.positionCount} {V(lr.GetPosition(0))} -> {V(lr.GetPosition(lr.positionCount - 1))}");
         Looks.Print(sb);
+        foreach (var mr in UnityEngine.Object.FindObjectsOfType<MeshRenderer>())   // shown over the view
+            if (mr != null && mr.sharedMaterial != null && mr.sharedMaterial.renderQueue >= 4000)
+                sb.AppendLine($"overlay {mr.gameObject.name} alpha {mr.sharedMaterial.color.a:0.00}");
         foreach (var j in UnityEngine.Object.FindObjectsOfType<Joint>())
         {
             if (j == null) continue;

@@ -124,17 +124,18 @@ public sealed class Rig
             Aim(i == 0, Vector3.Lerp(m.from, m.to, m.t / m.len), null);
             _moves[i] = m.t >= m.len ? null : m;
         }
-        Walk();
+        Walk(dt);
     }
 
-    // The game's locomotion: on the ground the left stick walks the body the way the head faces.
-    void Walk()
+    // The game's locomotion: on the ground the left stick speeds the body up to a walk the way the head faces.
+    void Walk(float dt)
     {
         var s = LeftC.Stick;
         if (s.magnitude < 0.15f || !Physics.Raycast(Feet + Vector3.up * 0.25f, Vector3.down, out _, 0.45f, ~(1 << Layer), QueryTriggerInteraction.Ignore)) return;
         var f = Head.forward; f.y = 0f; f.Normalize();
-        var w = (f * s.y + Vector3.Cross(Vector3.up, f) * s.x) * WalkSpeed;
-        Pelvis.velocity = new Vector3(w.x, Pelvis.velocity.y, w.z);
+        var w = f * s.y + Vector3.Cross(Vector3.up, f) * s.x;
+        float want = Mathf.Clamp01(w.magnitude) * WalkSpeed, along = Vector3.Dot(Pelvis.velocity, w.normalized);
+        if (along < want) Pelvis.velocity += w.normalized * Mathf.Min(want - along, 20f * dt);
     }
 
     public void Look(Vector3 dir) => Head.localRotation = Quaternion.LookRotation(dir.normalized);

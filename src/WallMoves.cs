@@ -506,7 +506,7 @@ namespace WebSlinger
 
             // While swinging, the steering limit is 5 × setting instead of 9.
             PlayerBody.AddVelocity(WallMath.AirPush(PlayerBody.Velocity, want, dir,
-                (swinging ? 5f : 9f) * mul, 38f * mul, dt));
+                38f * mul, (swinging ? 5f : 9f) * mul, dt));
         }
 
         public static void Clear()

@@ -204,7 +204,6 @@ public static class WebShots
                 if (d <= dist) { dist = d; key = s.Key; }
             }
         }
-        System.Console.WriteLine("DBG near " + p + " d=" + dist + " " + (list.Count>0? string.Join("|", list[0].View.Strand.P)+" c="+StrandRip.Closest(list[0].View.Strand.P[0],list[0].View.Strand.P[17],p):""));
         return key;
     }
 

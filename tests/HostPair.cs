@@ -1,5 +1,6 @@
 // Runs two host/ processes joined through the LabFusion stand-in (host and join on a free
 // loopback port) and returns what each printed.
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -18,5 +19,19 @@ public static class HostPair
         var a = Task.Run(() => HostRun.Run(scriptA, null, "--fusion", "host", port.ToString()));
         var b = Task.Run(() => HostRun.Run(scriptB, null, "--fusion", "join", port.ToString()));
         return (a.Result, b.Result);
+    }
+
+    public static string Script(string name)
+    {
+        var d = new DirectoryInfo(System.AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(d.FullName, "host", "scripts", name))) d = d.Parent;
+        return File.ReadAllText(Path.Combine(d.FullName, "host", "scripts", name));
+    }
+
+    // host/scripts/A and B as host and joiner; each output split at its prints (p[1] is the first).
+    public static (string[] a, string[] b) Files(string a, string b)
+    {
+        var (x, y) = RunPair(Script(a), Script(b));
+        return (x.Split("-- t="), y.Split("-- t="));
     }
 }
