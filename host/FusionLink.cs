@@ -42,8 +42,12 @@ public static class FusionLink
         var theirs = new PlayerID(_peer, false);
         PlayerIDManager.Add(mine);
         PlayerIDManager.Add(theirs);
+        // Moved by the other side's pose, not by physics here; on the level's layer, since the
+        // mod's casts skip the layers of its own player's colliders.
         _remote = Rig.Build("Remote Player", Vector3.zero);
         foreach (var rb in Bodies(_remote)) { rb.isKinematic = true; rb.useGravity = false; rb.gameObject.layer = 0; }
+        // the joiner spawns 2 m to the side of the host, not inside them
+        if (!host) Program.Player.Teleport(Program.Player.Feet + Vector3.right * 2f);
         NetworkPlayer.Add(mine, Program.Player.Manager);
         NetworkPlayer.Add(theirs, _remote.Manager);
         // The level's NPCs are networked from the start (the server owns them); loose props
@@ -120,6 +124,8 @@ public static class FusionLink
         {
             Console.WriteLine("[host] fusion: the other player left");
             _in = null; NetworkInfo.HasServer = false;
+            UnityEngine.Object.Destroy(_remote.Manager.gameObject);
+            _remote = null;
             return;
         }
         var r = new BinaryReader(new MemoryStream(frame));

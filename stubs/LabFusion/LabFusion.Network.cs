@@ -22,11 +22,10 @@ namespace LabFusion.Network
                 typeof(TMessage).Name + " " + bytes.Length + " B");
         }
     }
+    // with two players every route leads to the other one, and loopback TCP loses nothing
     public partial struct MessageRoute
     {
-        public RelayType Type;
-        public NetworkChannel Channel;
-        public MessageRoute(RelayType type, NetworkChannel channel) { Type = type; Channel = channel; }
+        public MessageRoute(RelayType type, NetworkChannel channel) { }
     }
     public enum NetworkChannel
     {

@@ -1,6 +1,5 @@
 // Stand-in for LabFusion.SDK.Modules: module message handlers, registered by type and found by the
 // type's full name, which both sides share.
-using System;
 using System.Collections.Generic;
 using LabFusion.Network;
 
@@ -14,7 +13,6 @@ namespace LabFusion.SDK.Modules
     public partial class ModuleMessageManager
     {
         static readonly Dictionary<string, ModuleMessageHandler> _handlers = new();
-        public static IEnumerable<string> Registered => _handlers.Keys;
 
         public static void RegisterHandler<T>() where T : ModuleMessageHandler, new()
             => _handlers[typeof(T).FullName] = new T();
