@@ -23,12 +23,7 @@ public abstract class SavedData : IDisposable
     protected string Run(string script, params string[] args) =>
         HostRun.Run(script, d => Directory.CreateSymbolicLink(Path.Combine(d, "UserData"), Data), args);
 
-    protected static string Script(string name)
-    {
-        var d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "host", "scripts", name))) d = d.Parent;
-        return File.ReadAllText(Path.Combine(d.FullName, "host", "scripts", name));
-    }
+    protected static string Script(string name) => HostPair.Script(name);
 
     /// <summary>Each of the lines is a whole line of the text (menu lines may be indented).</summary>
     protected static void Has(string text, params string[] lines)

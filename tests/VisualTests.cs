@@ -13,12 +13,7 @@ namespace WebSlinger.Tests;
 public class VisualTests
 {
     // Runs one of host/scripts and returns its output split at each print.
-    static string[] Prints(string name)
-    {
-        var d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "host", "scripts", name))) d = d.Parent;
-        return HostRun.Run(File.ReadAllText(Path.Combine(d.FullName, "host", "scripts", name))).Split("-- t=");
-    }
+    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
 
     static float[] Nums(string s, string pattern)
     {

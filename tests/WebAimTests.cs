@@ -11,12 +11,7 @@ namespace WebSlinger.Tests;
 public class WebAimTests
 {
     // Runs host/scripts/NAME and returns its output split at each print (p[1] is the first print).
-    static string[] Prints(string name)
-    {
-        var d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "host", "scripts", name))) d = d.Parent;
-        return HostRun.Run(File.ReadAllText(Path.Combine(d.FullName, "host", "scripts", name))).Split("-- t=");
-    }
+    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
 
     // The three numbers after `what (` in a print, e.g. the right hand's anchor or the prop's position.
     static float[] At(string print, string what)
