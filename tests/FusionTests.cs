@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using LabFusion.Network.Serialization;
 using UnityEngine;
 using Xunit;
+using static WebSlinger.Tests.HostRun;
 
 namespace WebSlinger.Tests;
 
@@ -80,7 +81,6 @@ public class FusionTests
     public void J59_MyLeanLegsAndGlideShownOnMyRigThere()
     {
         var (a, b) = Pair("j59");
-        static float Num(string p, string re) => float.Parse(Regex.Match(p, re).Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         // swinging: the other side's copy of this rig leans and bends its legs like this one
         float lean = Num(a[1], @"body lean ([0-9.]+)"), leg = Num(a[1], @"body lean [0-9.]+ legs ([0-9.]+)");
         Assert.True(lean > 20 && leg > 20, a[1]);

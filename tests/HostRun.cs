@@ -1,7 +1,11 @@
 // Runs the built host/ program on a script in a fresh temp folder and returns all it printed.
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
 
 namespace WebSlinger.Tests;
 
@@ -26,5 +30,20 @@ public static class HostRun
             return output.Result + err.Result;
         }
         finally { try { Directory.Delete(dir, true); } catch { } }
+    }
+
+    // host/scripts/NAME run through host/, split at each print (p[1] is the first).
+    public static string[] Prints(string name) => Run(HostPair.Script(name)).Split("-- t=");
+
+    // The number in group 1 of `pattern`.
+    public static float Num(string s, string pattern)
+        => float.Parse(Regex.Match(s, pattern).Groups[1].Value, CultureInfo.InvariantCulture);
+
+    // Every number on the line of a print that starts with `label`, e.g. "prop pos" gives pos and vel.
+    public static float[] N(string print, string label)
+    {
+        var m = Regex.Match(print, "^" + Regex.Escape(label) + "(.*)$", RegexOptions.Multiline);
+        Assert.True(m.Success, $"no '{label}' in:\n{print}");
+        return Regex.Matches(m.Groups[1].Value, @"-?\d+\.\d+").Select(x => float.Parse(x.Value, CultureInfo.InvariantCulture)).ToArray();
     }
 }

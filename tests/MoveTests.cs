@@ -3,22 +3,12 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static WebSlinger.Tests.HostRun;
 
 namespace WebSlinger.Tests;
 
 public class MoveTests
 {
-    // host/scripts/NAME split at each print (p[1] is the first).
-    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
-
-    // Every number on the line of a print that starts with `label`: "player pos" gives pos and vel.
-    static float[] N(string print, string label)
-    {
-        var m = Regex.Match(print, "^" + Regex.Escape(label) + "(.*)$", RegexOptions.Multiline);
-        Assert.True(m.Success, $"no '{label}' in:\n{print}");
-        return Regex.Matches(m.Groups[1].Value, @"-?\d+\.\d+").Select(x => float.Parse(x.Value, CultureInfo.InvariantCulture)).ToArray();
-    }
-
     [Fact]
     public void J22_WebStrike()
     {

@@ -7,14 +7,12 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static WebSlinger.Tests.HostRun;
 
 namespace WebSlinger.Tests;
 
 public class VisualTests
 {
-    // Runs one of host/scripts and returns its output split at each print.
-    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
-
     static float[] Nums(string s, string pattern)
     {
         var m = Regex.Match(s, pattern);

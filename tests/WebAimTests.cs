@@ -5,14 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static WebSlinger.Tests.HostRun;
 
 namespace WebSlinger.Tests;
 
 public class WebAimTests
 {
-    // Runs host/scripts/NAME and returns its output split at each print (p[1] is the first print).
-    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
-
     // The three numbers after `what (` in a print, e.g. the right hand's anchor or the prop's position.
     static float[] At(string print, string what)
     {

@@ -4,21 +4,16 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static WebSlinger.Tests.HostRun;
 
 namespace WebSlinger.Tests;
 
 public class WebLineTests
 {
-    // host/scripts/NAME split at each print (p[1] is the first).
-    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
-
     // The numbers of the first "(x, y, z)" after `what`.
     static float[] Vec(string s, string what)
         => Regex.Match(s, Regex.Escape(what) + @"[^(]*\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)").Groups.Values.Skip(1)
             .Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
-
-    static float Num(string s, string pattern)
-        => float.Parse(Regex.Match(s, pattern).Groups[1].Value, CultureInfo.InvariantCulture);
 
     [Fact]
     public void J02_OldUserDataFolderMoved()

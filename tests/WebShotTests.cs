@@ -2,17 +2,12 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
+using static WebSlinger.Tests.HostRun;
 
 namespace WebSlinger.Tests;
 
 public class WebShotTests
 {
-    // host/scripts/NAME split at each print (p[1] is the first); the last part holds the diag line.
-    static string[] Prints(string name) => HostRun.Run(HostPair.Script(name)).Split("-- t=");
-
-    static float Num(string s, string pattern)
-        => float.Parse(Regex.Match(s, pattern).Groups[1].Value, CultureInfo.InvariantCulture);
-
     [Fact]
     public void J29_WebBallGluesWhatItHits()
     {
