@@ -89,7 +89,7 @@ public class WebEventData : LabFusion.Network.Serialization.INetSerializable
     public const byte RipLine = 13;       // Index=the owner's hand  Target=owner
     // WebHand.SyncMode bytes (WebHand.Mode; Holding is sent as PinWait)
     public const byte ModeNone = 0, ModeShot = 1, ModePinWait = 2, ModeStream = 3;
-    // Layer: a light tether, a strong one, and a two-hand player tie
+    // Layer: 0 a light tether (1 a strong one), 2 a two-hand player tie
     public const byte LayerLight = 0, LayerFired = 2;
 
     public byte Kind;
