@@ -1151,8 +1151,8 @@ public sealed class WebHand
                 Release(false);
                 return;
             }
-            // Arrived, or out of time: a small hop up and let go. A zip into an enemy ends in the strike above.
-            if (Time.time > _zipUntil || (!_npc && Vector3.Distance(hand, Rope.Pivot) < 2.2f) || (Rope.FreeLength <= 1.2f && !(_npc && Prefs.WebStrike.Value)))
+            // Arrived, or out of time: a small hop up and let go. A zip into an enemy or a player ends in the strike above.
+            if (Time.time > _zipUntil || (!_npc && _player == 0 && Vector3.Distance(hand, Rope.Pivot) < 2.2f) || (Rope.FreeLength <= 1.2f && !((_npc || _player != 0) && Prefs.WebStrike.Value)))
             {
                 var v = PlayerBody.Velocity;
                 // Cancels any downward speed, then hops. For example, SwingAssist 1 gives 6 m/s

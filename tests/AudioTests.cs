@@ -15,6 +15,10 @@ public class AudioTests
 1.0 menu ""Sound/Volume"" 0.5
 1.1 right trigger 1
 1.5 print
+1.6 right trigger 0
+2.0 teleport 0 30 -150
+3.0 print
+3.6 print
 ";
 
     static void Put(string dir, byte[] wav)
@@ -44,6 +48,9 @@ public class AudioTests
         Assert.Matches(@"sound splat at .* vol 0\.40 ", o[1]);
         Assert.Matches(@"sound thwip at .* vol 0\.45 .* len 0\.50s", o[2]);
         Assert.Matches(@"sound splat at .* vol 0\.20 ", o[2]);
+        // a fall: the looping wind grows louder with speed
+        float w1 = HostRun.Num(o[3], @"playing wind .* vol ([\d.]+)"), w2 = HostRun.Num(o[4], @"playing wind .* vol ([\d.]+)");
+        Assert.True(w1 > 0f && w2 > w1, $"{w1} {w2}");
     }
 
     [Fact]

@@ -146,7 +146,7 @@ public class FusionTests
     }
 
     [Fact]
-    public void J64_LandingHitsThePlayer()
+    public void J64_LandingAndWebStrikeHitThePlayer()
     {
         var (a, b) = Pair("j64");
         Assert.Contains("net sent WebEventMessage 51 B", a[1]);
@@ -154,6 +154,11 @@ public class FusionTests
         // knocked away from the landing (-x) with the hit's buzz
         Assert.True(V(b[1], "player pos .*? vel").x < -0.3f, b[1]);
         Assert.Contains("buzz left 0.10s 0.80", b[1]);
+        // a double-tap zip along a web on them ends in Moves.StrikePlayer: the strike's buzz here, and they are knocked up
+        (a, b) = Pair("j64_zip");
+        Assert.Contains("buzz right 0.15s 1.00", a[1]);
+        Assert.Contains("buzz left 0.10s 0.80", b[1]);
+        Assert.True(V(b[1], "player pos .*? vel").y > 2f, b[1]);
     }
 
     [Fact]

@@ -145,7 +145,7 @@ public class WebLineTests
     }
 
     [Fact]
-    public void J19_GrabAHangingWeb()
+    public void J19_GrabAHangingWebDragALooseOne()
     {
         var p = Prints("j19_grab_hanging.txt");
         Assert.Contains("hand left Idle", p[1]);
@@ -154,5 +154,9 @@ public class WebLineTests
         Assert.Contains("hand left Attached at (-9.70, 1.60, 22.75) anchor (-9.70, 19.50, 22.97)", p[2]);
         Assert.Contains("by-grip", p[2]);
         Assert.Contains("Web Line x1,", p[2]);                               // the same line, no new one
+        // A sky web let go of falls loose; the left hand catches its end and drags it along.
+        Assert.Contains("hand left Idle at (-0.50, 1.00, -149.40)", p[3]);
+        Assert.Matches(@"line Web Line \d+ \([^)]*\) -> \(-0\.50, 1\.00, -149\.40\)", p[3]);
+        Assert.Contains("buzz left 0.04s 0.40", p[3]);                      // DanglingWebs.HoldLoose took it
     }
 }
