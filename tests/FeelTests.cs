@@ -1,6 +1,5 @@
 // Body, feel and controller jobs (issue 7, part B): J39-J47, J57, each run from its host/scripts file.
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;

@@ -1,5 +1,4 @@
 // Multiplayer jobs (issue 9): two host/ processes joined through the LabFusion stand-in.
-using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using LabFusion.Network.Serialization;
 using UnityEngine;

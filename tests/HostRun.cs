@@ -35,9 +35,19 @@ public static class HostRun
     // host/scripts/NAME run through host/, split at each print (p[1] is the first).
     public static string[] Prints(string name) => Run(HostPair.Script(name)).Split("-- t=");
 
+    // The numbers in the groups of `pattern`.
+    public static float[] Nums(string s, string pattern)
+    {
+        var m = Regex.Match(s, pattern);
+        Assert.True(m.Success, $"no '{pattern}' in:\n{s}");
+        return m.Groups.Cast<Group>().Skip(1).Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
+    }
+
     // The number in group 1 of `pattern`.
-    public static float Num(string s, string pattern)
-        => float.Parse(Regex.Match(s, pattern).Groups[1].Value, CultureInfo.InvariantCulture);
+    public static float Num(string s, string pattern) => Nums(s, pattern)[0];
+
+    // The three numbers of the first "(x, y, z)" after `what` on its line.
+    public static float[] Vec(string s, string what) => Nums(s, Regex.Escape(what) + @"[^\n]*?\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
 
     // Every number on the line of a print that starts with `label`, e.g. "prop pos" gives pos and vel.
     public static float[] N(string print, string label)

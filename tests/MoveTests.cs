@@ -1,7 +1,5 @@
 // Movement, bridge and strike jobs (issue 7, part A): J22, J30-J33, J36-J38, each run from its host/scripts file.
-using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 using static WebSlinger.Tests.HostRun;
 

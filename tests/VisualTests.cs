@@ -1,8 +1,5 @@
 // How the webs look (issue 5): skins, both looks, lighting, performance mode, and the splat mesh.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -13,13 +10,6 @@ namespace WebSlinger.Tests;
 
 public class VisualTests
 {
-    static float[] Nums(string s, string pattern)
-    {
-        var m = Regex.Match(s, pattern);
-        Assert.True(m.Success, $"no '{pattern}' in:\n{s}");
-        return m.Groups.Cast<Group>().Skip(1).Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
-    }
-
     const string MainColour = @"look Web Line colour \(([\d.]+), ([\d.]+), ([\d.]+)\)";
 
     [Fact]

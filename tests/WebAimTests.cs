@@ -1,9 +1,5 @@
 // Aiming and the gates on shooting (issue 6, part B): J20, J21, J23-J28, each run from its host/scripts file.
 using System;
-using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
 using static WebSlinger.Tests.HostRun;
 
@@ -11,14 +7,6 @@ namespace WebSlinger.Tests;
 
 public class WebAimTests
 {
-    // The three numbers after `what (` in a print, e.g. the right hand's anchor or the prop's position.
-    static float[] At(string print, string what)
-    {
-        var m = Regex.Match(print, Regex.Escape(what) + @"[^\n]*?\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)");
-        Assert.True(m.Success, $"no '{what}' in:\n{print}");
-        return new[] { 1, 2, 3 }.Select(i => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray();
-    }
-
     [Fact]
     public void J20_YankThePropToYou()
     {
@@ -26,16 +14,16 @@ public class WebAimTests
         Assert.Contains("hand right Attached", p[1]);
         Assert.Contains("sound zip", p[2]);                       // the yank
         Assert.Contains("hand right Idle", p[3]);                 // let go once it came close
-        Assert.True(At(p[3], "prop pos")[2] < 1f, p[3]);         // pulled from z = 3 to the player
+        Assert.True(Vec(p[3], "prop pos")[2] < 1f, p[3]);         // pulled from z = 3 to the player
     }
 
     [Fact]
     public void J21_EnemyAimSnap()
     {
         var p = Prints("j21_enemy_snap.txt");
-        var a = At(p[1], "anchor");
+        var a = Vec(p[1], "anchor");
         Assert.True(Math.Abs(a[0] + 2.5f) < 0.4f && Math.Abs(a[2] - 3.5f) < 0.4f, p[1]);   // on the enemy
-        Assert.Equal(6f, At(p[2], "anchor")[2]);                 // snap off: the wall behind
+        Assert.Equal(6f, Vec(p[2], "anchor")[2]);                 // snap off: the wall behind
     }
 
     [Fact]
@@ -43,19 +31,19 @@ public class WebAimTests
     {
         var p = Prints("j23_sky_webs.txt");
         Assert.Contains("hand right Flying", p[1]);
-        Assert.Equal(25f, At(p[2], "anchor")[2]);                // the building, 175 m off
-        Assert.True(At(p[3], "anchor")[1] >= 1.2f + 0.45f * 40f, p[3]);
+        Assert.Equal(25f, Vec(p[2], "anchor")[2]);                // the building, 175 m off
+        Assert.True(Vec(p[3], "anchor")[1] >= 1.2f + 0.45f * 40f, p[3]);
         Assert.DoesNotContain("Web Splat", p[3]);
         Assert.Contains("hand right Streaming", p[4]);
         Assert.Contains("line Web Stream ", p[4]);
-        Assert.Equal(0f, At(p[5], "anchor")[1]);                 // the stream stuck to the ground
+        Assert.Equal(0f, Vec(p[5], "anchor")[1]);                 // the stream stuck to the ground
     }
 
     [Fact]
     public void J24_AimMarkerOnHalfPress()
     {
         var p = Prints("j24_aim_marker.txt");
-        var lo = At(p[1], "line Web Aim Marker 2");
+        var lo = Vec(p[1], "line Web Aim Marker 2");
         Assert.True(Math.Abs(lo[2] - 24.95f) < 0.05f && lo[1] > 22.5f && lo[1] < 22.8f, p[1]);   // at the building
         Assert.DoesNotContain("line Web Aim Marker", p[2]);
         Assert.DoesNotContain("thwip", string.Concat(p));

@@ -10,11 +10,6 @@ namespace WebSlinger.Tests;
 
 public class WebLineTests
 {
-    // The numbers of the first "(x, y, z)" after `what`.
-    static float[] Vec(string s, string what)
-        => Regex.Match(s, Regex.Escape(what) + @"[^(]*\(([-\d.]+), ([-\d.]+), ([-\d.]+)\)").Groups.Values.Skip(1)
-            .Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
-
     [Fact]
     public void J02_OldUserDataFolderMoved()
     {

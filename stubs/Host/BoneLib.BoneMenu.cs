@@ -11,7 +11,6 @@ namespace BoneLib.BoneMenu
     public abstract partial class Element
     {
         public string Name { get; set; }
-        public Color ElementColor { get; set; }
         public Page Parent { get; internal set; }
         /// <summary>The value as the menu shows it; null for a button or a page.</summary>
         public virtual string ValueText => null;
@@ -43,7 +42,6 @@ namespace BoneLib.BoneMenu
     public partial class FloatElement : Element
     {
         public float Value { get; set; }
-        public float Increment { get; set; }
         public float MinValue { get; set; }
         public float MaxValue { get; set; }
         public Action<float> Callback { get; set; }
@@ -63,29 +61,28 @@ namespace BoneLib.BoneMenu
     {
         public static Page Root { get; } = new Page { Name = "BoneMenu" };
         public List<Element> Elements { get; } = new List<Element>();
-        public int MaxElements { get; set; }
         // Opening a page shows what is on it.
         public override void Press() { Console.WriteLine("[menu] " + Name + "/"); Console.Write(Menu.Dump(this, "  ")); }
 
-        private T Add<T>(T e, string name, Color color) where T : Element
+        private T Add<T>(T e, string name) where T : Element
         {
-            e.Name = name; e.ElementColor = color; e.Parent = this;
+            e.Name = name; e.Parent = this;
             Elements.Add(e);
             return e;
         }
         public BoolElement CreateBool(string name, Color color, bool value, Action<bool> callback) =>
-            Add(new BoolElement { Value = value, Callback = callback }, name, color);
+            Add(new BoolElement { Value = value, Callback = callback }, name);
         public EnumElement CreateEnum(string name, Color color, Enum value, Action<Enum> callback) =>
-            Add(new EnumElement { Value = value, Callback = callback }, name, color);
+            Add(new EnumElement { Value = value, Callback = callback }, name);
         public FloatElement CreateFloat(string name, Color color, float value, float increment, float min, float max, Action<float> callback) =>
-            Add(new FloatElement { Value = value, Increment = increment, MinValue = min, MaxValue = max, Callback = callback }, name, color);
+            Add(new FloatElement { Value = value, MinValue = min, MaxValue = max, Callback = callback }, name);
         public FunctionElement CreateFunction(string name, Color color, Action callback) =>
-            Add(new FunctionElement { Callback = callback }, name, color);
+            Add(new FunctionElement { Callback = callback }, name);
         // Without a link the page is not reachable from its parent in the menu.
         public Page CreatePage(string name, Color color, int maxElements = 0, bool createLink = true)
         {
-            var p = new Page { Name = name, ElementColor = color, MaxElements = maxElements, Parent = this };
-            return createLink ? Add(p, name, color) : p;
+            var p = new Page { Name = name, Parent = this };
+            return createLink ? Add(p, name) : p;
         }
     }
 

@@ -5,7 +5,6 @@ namespace BoneLib.Notifications
 {
     public partial class Notification
     {
-        public Notification() { }
         public NotificationText Message { get; set; }
         public float PopupLength { get; set; }
         public bool ShowTitleOnPopup { get; set; }

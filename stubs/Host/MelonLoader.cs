@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using HarmonyLib;
 using MelonLoader.Utils;
 
@@ -24,18 +23,14 @@ namespace MelonLoader
     [AttributeUsage(AttributeTargets.Assembly)]
     public partial class MelonInfoAttribute : Attribute
     {
-        public MelonInfoAttribute(Type type, string name, string version, string author) { SystemType = type; Name = name; Version = version; Author = author; }
+        public MelonInfoAttribute(Type type, string name, string version, string author) { SystemType = type; Name = name; }
         public Type SystemType { get; }
         public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
     }
     [AttributeUsage(AttributeTargets.Assembly)]
     public partial class MelonGameAttribute : Attribute
     {
-        public MelonGameAttribute(string developer, string name) { Developer = developer; Name = name; }
-        public string Developer { get; }
-        public string Name { get; }
+        public MelonGameAttribute(string developer, string name) { }
     }
     public partial class MelonLogger
     {
@@ -101,7 +96,7 @@ namespace MelonLoader
         public static MelonPreferences_Category CreateCategory(string identifier, string display_name = null)
         {
             if (!_cats.TryGetValue(identifier, out var c))
-                _cats[identifier] = c = new MelonPreferences_Category(identifier, display_name ?? identifier);
+                _cats[identifier] = c = new MelonPreferences_Category(identifier);
             return c;
         }
 
@@ -125,10 +120,9 @@ namespace MelonLoader
         // Values read from the file for this category, including keys no entry has claimed.
         private readonly List<KeyValuePair<string, string>> _raw = new List<KeyValuePair<string, string>>();
 
-        internal MelonPreferences_Category(string identifier, string displayName)
+        internal MelonPreferences_Category(string identifier)
         {
             Identifier = identifier;
-            DisplayName = displayName;
             foreach (var s in MelonPreferences.ReadFile().Where(s => s.Name == identifier))
                 foreach (var line in s.Lines)
                 {
@@ -139,7 +133,6 @@ namespace MelonLoader
         }
 
         public string Identifier { get; }
-        public string DisplayName { get; }
         public List<MelonPreferences_Entry> Entries { get; } = new List<MelonPreferences_Entry>();
 
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name = null, string description = null, bool is_hidden = false, bool dont_save_default = false)
@@ -147,8 +140,7 @@ namespace MelonLoader
             if (Entries.FirstOrDefault(x => x.Identifier == identifier) is MelonPreferences_Entry<T> old) return old;
             var e = new MelonPreferences_Entry<T>
             {
-                Identifier = identifier, DisplayName = display_name ?? identifier, Description = description,
-                IsHidden = is_hidden, DefaultValue = default_value, Value = default_value
+                Identifier = identifier, Description = description, DefaultValue = default_value, Value = default_value
             };
             foreach (var kv in _raw)
                 if (kv.Key == identifier) e.Parse(kv.Value);
@@ -191,9 +183,7 @@ namespace MelonLoader
     public abstract partial class MelonPreferences_Entry
     {
         public string Identifier { get; internal set; }
-        public string DisplayName { get; internal set; }
         public string Description { get; internal set; }
-        public bool IsHidden { get; internal set; }
         public abstract void ResetToDefault();
         internal abstract string Text { get; }
         internal abstract void Parse(string raw);

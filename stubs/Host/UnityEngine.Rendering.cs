@@ -3,7 +3,6 @@ namespace UnityEngine.Rendering
 {
     public enum IndexFormat
     {
-        UInt16 = 0,
         UInt32 = 1,
     }
     public enum ShadowCastingMode

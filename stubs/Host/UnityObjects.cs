@@ -24,7 +24,6 @@ namespace UnityEngine
         public Transform transform => gameObject?.transform;
         public override string name { get => gameObject?.name; set { if (gameObject != null) gameObject.name = value; } }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
@@ -34,11 +33,9 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new();
         bool _active = true;
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; transform = AddComponent<Transform>(); }
         public Transform transform { get; private set; }
         public int layer { get; set; }
-        public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => _active = value;
         public T AddComponent<T>()
@@ -53,7 +50,6 @@ namespace UnityEngine
             foreach (var c in components) if (c is T t) return t;
             return default;
         }
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInParent<T>()
         {
             for (var t = transform; t != null; t = t.parent)
@@ -83,7 +79,6 @@ namespace UnityEngine
     }
     public enum HideFlags
     {
-        None = 0,
         DontUnloadUnusedAsset = 32,
     }
     public enum HumanBodyBones
@@ -93,20 +88,8 @@ namespace UnityEngine
         RightUpperLeg = 2,
         LeftLowerLeg = 3,
         RightLowerLeg = 4,
-        LeftFoot = 5,
-        RightFoot = 6,
         Spine = 7,
         Chest = 8,
-        Neck = 9,
-        Head = 10,
-        LeftShoulder = 11,
-        RightShoulder = 12,
-        LeftUpperArm = 13,
-        RightUpperArm = 14,
-        LeftLowerArm = 15,
-        RightLowerArm = 16,
-        LeftHand = 17,
-        RightHand = 18,
         UpperChest = 54,
     }
     public partial class MonoBehaviour : Behaviour
@@ -199,10 +182,8 @@ namespace UnityEngine
             return new Vector3(Div(q.x, localScale.x), Div(q.y, localScale.y), Div(q.z, localScale.z));
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == _parent) return;

@@ -1,4 +1,4 @@
-// Stand-in for Unity physics: colliders (box, sphere, capsule), the queries and the settings.
+// Stand-in for Unity physics: colliders (box, capsule), the queries and the settings.
 // The step, rigidbodies and joints are in UnityPhysicsStep.cs. Written from the callers in src/ and host/.
 using System;
 using System.Collections.Generic;
@@ -6,9 +6,9 @@ using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum ConfigurableJointMotion { Locked = 0, Limited = 1, Free = 2 }
+    public enum ForceMode { Impulse = 1, VelocityChange = 2 }
+    public enum QueryTriggerInteraction { Ignore = 1 }
+    public enum ConfigurableJointMotion { Locked = 0, Free = 2 }
 
     public partial struct RaycastHit
     {
@@ -16,11 +16,9 @@ namespace UnityEngine
         public float distance { get; set; }
         public Vector3 normal { get; set; }
         public Vector3 point { get; set; }
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
-    // World shape of a collider, refreshed by Pose(): box (c, q, e = half extents), sphere (c, r),
+    // World shape of a collider, refreshed by Pose(): box (c, q, e = half extents),
     // capsule (segment a-b, r). lo/hi is the world box around it.
     public partial class Collider : Component
     {
@@ -30,10 +28,8 @@ namespace UnityEngine
         internal Quaternion q, iq;
         internal float r;
         internal Rigidbody body;
-        bool _enabled = true;
 
         public Collider() { All.Add(this); Physics.Dirty(); }
-        public bool enabled { get => _enabled; set { _enabled = value; Physics.Dirty(); } }
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody
         {
@@ -103,7 +99,7 @@ namespace UnityEngine
                 depth = rad + gap;
                 return depth > 0f;
             }
-            Vector3 o = kind == 1 ? c : OnSegment(p, a, b);
+            Vector3 o = OnSegment(p, a, b);
             Vector3 v = p - o;
             float dist = v.magnitude;
             n = dist > 1e-6f ? v / dist : Vector3.up;
@@ -134,7 +130,6 @@ namespace UnityEngine
                 t = tmin; n = q * Axis(ax, sg);
                 return true;
             }
-            if (kind == 1) return Ball(o, d, c, r, out t, out n);
             if ((o - OnSegment(o, a, b)).sqrMagnitude < r * r) return false;
             bool hit = false; t = float.MaxValue;
             if (Ball(o, d, a, r, out float ta, out Vector3 na)) { hit = true; t = ta; n = na; }
@@ -172,23 +167,11 @@ namespace UnityEngine
 
     public partial class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         internal override void Shape(Transform t, Vector3 s)
         {
-            kind = 0; c = t.TransformPoint(center);
+            kind = 0; c = t.position;
             e = new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), Math.Abs(size.z * s.z)) * 0.5f;
-        }
-    }
-
-    public partial class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override void Shape(Transform t, Vector3 s)
-        {
-            kind = 1; c = a = b = t.TransformPoint(center);
-            r = radius * Math.Max(s.x, Math.Max(s.y, s.z));
         }
     }
 
@@ -212,22 +195,10 @@ namespace UnityEngine
     public partial class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
-        static readonly int[] _layerHits = { -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1,
-            -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1 };
         static readonly List<Collider> _live = new();
         static int _stamp = 1, _built, _frame = int.MinValue;
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (ignore) { _layerHits[layer1] &= ~(1 << layer2); _layerHits[layer2] &= ~(1 << layer1); }
-            else { _layerHits[layer1] |= 1 << layer2; _layerHits[layer2] |= 1 << layer1; }
-        }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (_layerHits[layer1] & (1 << layer2)) == 0;
-        internal static bool LayersHit(int l1, int l2) => (_layerHits[l1] & (1 << l2)) != 0;
-
-        // Queries see collider poses as of the last step, frame or sync, as Unity's do.
-        public static void SyncTransforms() => Dirty();
+        // Queries see collider poses as of the last step or frame, as Unity's do.
         internal static void Dirty() => _stamp++;
 
         internal static List<Collider> Live()
@@ -235,30 +206,18 @@ namespace UnityEngine
             if (Time.frameCount != _frame) { _frame = Time.frameCount; _stamp++; }
             if (_built == _stamp) return _live;
             _built = _stamp;
-            _live.Clear();
-            var all = Collider.All;
-            int k = 0;
-            for (int i = 0; i < all.Count; i++)
-            {
-                var c = all[i];
-                if (c == null) continue;
-                all[k++] = c;
-                var go = c.gameObject;
-                if (!c.enabled || go == null || !go.activeInHierarchy) continue;
-                c.Pose();
-                _live.Add(c);
-            }
-            all.RemoveRange(k, all.Count - k);
+            Alive(Collider.All, _live);
+            foreach (var c in _live) c.Pose();
             return _live;
         }
 
         static bool Counts(Collider c, int mask, QueryTriggerInteraction qt) =>
             c != null && (mask & (1 << c.gameObject.layer)) != 0 &&
-            (!c.isTrigger || qt == QueryTriggerInteraction.Collide || (qt == QueryTriggerInteraction.UseGlobal && queriesHitTriggers));
+            (!c.isTrigger || qt != QueryTriggerInteraction.Ignore);
 
-        // Nearest hit, skipping the colliders of `skip` and, when `layer` >= 0, those the layer does not collide with.
+        // Nearest hit, skipping the colliders of `skip`.
         internal static bool Cast(Vector3 origin, Vector3 direction, float maxDistance, int mask, QueryTriggerInteraction qt,
-            out RaycastHit hit, Rigidbody skip = null, int layer = -1)
+            out RaycastHit hit, Rigidbody skip = null)
         {
             hit = default;
             float len = direction.magnitude;
@@ -272,7 +231,6 @@ namespace UnityEngine
                 var c = live[i];
                 if (!Counts(c, mask, qt)) continue;
                 if (skip is not null && ReferenceEquals(c.body, skip)) continue;
-                if (layer >= 0 && !LayersHit(layer, c.gameObject.layer)) continue;
                 if (!c.Ray(origin, d, out float t, out Vector3 n) || t > best) continue;
                 best = t; any = true;
                 hit = new RaycastHit { collider = c, distance = t, normal = n, point = origin + d * t };

@@ -8,53 +8,31 @@ namespace UnityEngine
     public partial class Rigidbody : Component
     {
         internal static readonly List<Rigidbody> All = new();
-        internal Vector3 dv, acc, dw, alpha, shift;
+        internal Vector3 dv, dw, shift;
         Vector3 _to; Quaternion _toRot; bool _hasTo, _hasToRot, _moved;
 
         public Rigidbody() { All.Add(this); }
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public float maxAngularVelocity { get; set; } = 7f;
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool freezeRotation { get; set; }
-        public Vector3 centerOfMass { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 worldCenterOfMass => position + rotation * centerOfMass;
+        public Vector3 worldCenterOfMass => position;
         internal float W => isKinematic || mass <= 0f ? 0f : 1f / mass;
         // Rough inertia: a solid ball of 0.5 m radius.
-        internal float IW => freezeRotation ? 0f : W * 10f;
+        internal float IW => W * 10f;
 
         // Forces wait for the next step, as in Unity.
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: acc += force * W; break;
-                case ForceMode.Acceleration: acc += force; break;
-                case ForceMode.Impulse: dv += force * W; break;
-                default: dv += force; break;
-            }
-        }
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
+        public void AddForce(Vector3 force, ForceMode mode) => dv += mode == ForceMode.Impulse ? force * W : force;
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {
             AddForce(force, mode);
-            Vector3 tq = Vector3.Cross(position - worldCenterOfMass, force) * (freezeRotation ? 0f : 10f);
-            switch (mode)
-            {
-                case ForceMode.Force: alpha += tq * W; break;
-                case ForceMode.Acceleration: alpha += tq; break;
-                case ForceMode.Impulse: dw += tq * W; break;
-                default: dw += tq; break;
-            }
+            Vector3 tq = Vector3.Cross(position - worldCenterOfMass, force) * 10f;
+            dw += mode == ForceMode.Impulse ? tq * W : tq;
         }
-        public void AddForceAtPosition(Vector3 force, Vector3 position) => AddForceAtPosition(force, position, ForceMode.Force);
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
@@ -83,7 +61,7 @@ namespace UnityEngine
         internal void Impulse(Vector3 j, Vector3 at)
         {
             velocity += j * W;
-            if (!freezeRotation) angularVelocity += Vector3.Cross(at - worldCenterOfMass, j) * IW;
+            angularVelocity += Vector3.Cross(at - worldCenterOfMass, j) * IW;
         }
     }
 
@@ -97,7 +75,6 @@ namespace UnityEngine
         public Vector3 connectedAnchor { get; set; }
         public Rigidbody connectedBody { get; set; }
         public bool enableCollision { get; set; }
-        public float breakForce { get; set; } = float.PositiveInfinity;
 
         internal Rigidbody Body => gameObject.GetComponent<Rigidbody>();
         internal Vector3 Other(Rigidbody cb) => cb != null ? cb.transform.TransformPoint(connectedAnchor) : connectedAnchor;
@@ -114,21 +91,16 @@ namespace UnityEngine
 
         internal virtual void Pull(Rigidbody body, float dt) { }
         internal virtual void Hold(Rigidbody body, float dt) { }
-
-        internal void Check(float impulse, float dt)
-        {
-            if (impulse / dt > breakForce) Object.Destroy(this);
-        }
     }
 
-    // Pulls the anchor toward the connected point only outside [minDistance, maxDistance] (+ tolerance).
+    // Pulls the anchor toward the connected point only outside [minDistance, maxDistance] (+ Tolerance).
     public partial class SpringJoint : Joint
     {
         public float spring { get; set; } = 10f;
         public float damper { get; set; } = 0.2f;
         public float minDistance { get; set; }
         public float maxDistance { get; set; }
-        public float tolerance { get; set; } = 0.025f;
+        const float Tolerance = 0.025f;
 
         internal override void Pull(Rigidbody a, float dt)
         {
@@ -136,7 +108,7 @@ namespace UnityEngine
             Vector3 pa = a.transform.TransformPoint(anchor), pb = Other(cb);
             Vector3 d = pb - pa;
             float len = d.magnitude;
-            float ex = len > maxDistance + tolerance ? len - maxDistance : len < minDistance - tolerance ? len - minDistance : 0f;
+            float ex = len > maxDistance + Tolerance ? len - maxDistance : len < minDistance - Tolerance ? len - minDistance : 0f;
             if (ex == 0f || len < 1e-6f) return;
             Vector3 n = d / len;
             float wb = cb != null ? cb.W : 0f, w = a.W + wb;
@@ -147,7 +119,6 @@ namespace UnityEngine
             float j = m * dt * (damper * rel + spring * (ex + dt * rel)) / (m + dt * damper + dt * dt * spring);
             a.Impulse(n * j, pa);
             if (wb > 0f) cb.Impulse(-n * j, pb);
-            Check(Math.Abs(j), dt);
         }
     }
 
@@ -182,7 +153,6 @@ namespace UnityEngine
             a.position += err * (a.W / w);
             a.velocity += dvel * (a.W / w);
             if (wb > 0f) { cb.position -= err * (wb / w); cb.velocity -= dvel * (wb / w); }
-            Check(dvel.magnitude / w, dt);
         }
 
         // The part of v along the joint's locked axes (the body's own x, y, z).
@@ -201,49 +171,43 @@ namespace UnityEngine
 
     public partial class Physics
     {
-        const float Friction = 0.6f;
+        const float Friction = 0.6f, AngularDrag = 0.05f, MaxSpin = 7f;
         static readonly List<Rigidbody> _bodies = new();
         static readonly List<Joint> _joints = new();
 
         static bool Active(Component c) => c != null && c.gameObject != null && c.gameObject.activeInHierarchy;
 
+        // Drops the destroyed from `all`; `active` gets the rest that are active.
+        static void Alive<T>(List<T> all, List<T> active) where T : Component
+        {
+            all.RemoveAll(c => c == null);
+            active.Clear();
+            foreach (var c in all) if (Active(c)) active.Add(c);
+        }
+
         // One fixed step: forces, springs, motion, contacts, then locked joints.
         public static void Simulate(float dt)
         {
             if (dt <= 0f) return;
-            _bodies.Clear();
-            var all = Rigidbody.All;
-            int k = 0;
-            for (int i = 0; i < all.Count; i++)
+            Alive(Rigidbody.All, _bodies);
+            foreach (var rb in _bodies) if (rb.isKinematic) rb.Kinematic(dt);
+            _bodies.RemoveAll(rb => rb.isKinematic);
+            foreach (var rb in _bodies)
             {
-                var rb = all[i];
-                if (rb == null) continue;
-                all[k++] = rb;
-                if (!Active(rb)) continue;
-                if (rb.isKinematic) { rb.Kinematic(dt); continue; }
-                _bodies.Add(rb);
-                rb.velocity = (rb.velocity + (rb.useGravity ? gravity : Vector3.zero) * dt + rb.acc * dt + rb.dv) * Math.Clamp(1f - rb.drag * dt, 0f, 1f);
-                Vector3 av = rb.freezeRotation ? Vector3.zero : (rb.angularVelocity + rb.alpha * dt + rb.dw) * Math.Clamp(1f - rb.angularDrag * dt, 0f, 1f);
-                rb.angularVelocity = av.magnitude > rb.maxAngularVelocity ? av.normalized * rb.maxAngularVelocity : av;
-                rb.acc = rb.dv = rb.alpha = rb.dw = Vector3.zero;
+                rb.velocity = rb.velocity + (rb.useGravity ? gravity : Vector3.zero) * dt + rb.dv;
+                Vector3 av = (rb.angularVelocity + rb.dw) * Math.Clamp(1f - AngularDrag * dt, 0f, 1f);
+                rb.angularVelocity = av.magnitude > MaxSpin ? av.normalized * MaxSpin : av;
+                rb.dv = rb.dw = Vector3.zero;
             }
-            all.RemoveRange(k, all.Count - k);
 
-            _joints.Clear();
-            var js = Joint.All;
-            k = 0;
-            for (int i = 0; i < js.Count; i++)
+            Alive(Joint.All, _joints);
+            foreach (var j in _joints)
             {
-                var j = js[i];
-                if (j == null) continue;
-                js[k++] = j;
-                var b = Active(j) ? j.Body : null;
+                var b = j.Body;
                 if (b == null) continue;
                 j.Configure(b);
-                _joints.Add(j);
                 if (!b.isKinematic) j.Pull(b, dt);
             }
-            js.RemoveRange(k, js.Count - k);
 
             var live = Live();
             for (int i = 0; i < _bodies.Count; i++)
@@ -252,7 +216,7 @@ namespace UnityEngine
                 Vector3 from = rb.worldCenterOfMass, step = rb.velocity * dt;
                 float go = step.magnitude;
                 // A fast body stops at the first solid thing it would pass through.
-                if (go > 0.1f && Cast(from, step, go, -1, QueryTriggerInteraction.Ignore, out var hit, rb, rb.gameObject.layer) && !Apart(rb, hit.collider.body))
+                if (go > 0.1f && Cast(from, step, go, -1, QueryTriggerInteraction.Ignore, out var hit, rb) && !Apart(rb, hit.collider.body))
                 {
                     step = step * ((hit.distance - 0.02f) / go);
                     float vn = Vector3.Dot(rb.velocity, hit.normal);
@@ -312,8 +276,7 @@ namespace UnityEngine
         // Pushes one collider of a moving body out of every solid collider of something else.
         static void Contacts(Collider c, Rigidbody rb, List<Collider> live)
         {
-            int probes = c.kind == 0 ? 9 : c.kind == 1 ? 1 : 5;
-            int layer = c.gameObject.layer;
+            int probes = c.kind == 0 ? 9 : 5;
             bool touched = false;
             for (int p = 0; p < probes; p++)
             {
@@ -323,7 +286,7 @@ namespace UnityEngine
                     if (p == 8) { at = c.c; rad = Math.Min(c.e.x, Math.Min(c.e.y, c.e.z)); }
                     else { at = c.c + c.q * new Vector3((p & 1) != 0 ? c.e.x : -c.e.x, (p & 2) != 0 ? c.e.y : -c.e.y, (p & 4) != 0 ? c.e.z : -c.e.z); rad = 0f; }
                 }
-                else { at = Vector3.Lerp(c.a, c.b, probes == 1 ? 0f : p / (float)(probes - 1)); rad = c.r; }
+                else { at = Vector3.Lerp(c.a, c.b, p / (float)(probes - 1)); rad = c.r; }
                 for (int i = 0; i < live.Count; i++)
                 {
                     var o = live[i];
@@ -331,7 +294,7 @@ namespace UnityEngine
                     if (ReferenceEquals(o, c) || ReferenceEquals(ob, rb) || o.isTrigger) continue;
                     Vector3 off = ob is not null ? ob.shift : Vector3.zero;
                     Vector3 pt = at + rb.shift - off;
-                    if (!o.Near(pt, rad) || !LayersHit(layer, o.gameObject.layer)) continue;
+                    if (!o.Near(pt, rad)) continue;
                     if (!o.Depth(pt, rad, out Vector3 n, out float depth)) continue;
                     if (o == null || (ob is not null && (!Active(ob) || Apart(rb, ob)))) continue;
                     float wa = rb.W, wo = ob is not null ? ob.W : 0f;

@@ -156,7 +156,6 @@ namespace UnityEngine
     {
         Vector3[] _v; Vector2[] _uv; Color[] _c;
         readonly List<int[]> _sub = new() { Array.Empty<int>() };
-        public Mesh() { }
         public Bounds bounds { get; set; }
         public void Clear() { _v = null; _uv = null; _c = null; _sub.Clear(); _sub.Add(Array.Empty<int>()); }
         public Il2CppStructArray<Color> colors { get => RenderData.Wrap(_c); set => _c = RenderData.Copy(value); }
@@ -306,7 +305,6 @@ namespace UnityEngine
     }
     public enum TextureWrapMode
     {
-        Repeat = 0,
         Clamp = 1,
     }
     public enum LightType

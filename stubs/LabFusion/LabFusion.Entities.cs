@@ -45,8 +45,9 @@ namespace LabFusion.Entities
         public ushort ID { get; }
         public byte OwnerID { get; set; }
         public bool IsOwner => OwnerID == PlayerIDManager.LocalSmallID;
+        // nothing in this two-player stand-in locks ownership
         public bool IsOwnerLocked => false;
-        public bool IsRegistered => true;
+        public bool IsRegistered => NetworkEntityManager.IDManager.RegisteredEntities.IDEntityLookup.TryGetValue(ID, out var e) && e == this;
     }
     public partial class NetworkEntityManager
     {
