@@ -128,7 +128,7 @@ public static class WebShots
         if (!found || life <= 0f) { KeepSplat(splat, life); return; }
 
         var local = rb.transform.InverseTransformPoint(hit.point);
-        var s = NewStrand(rb, local, wall, normal, splat, null, b.Skin, life, b.Fast ? 1f : 0.8f);
+        var s = NewStrand(rb, local, wall, splat, null, b.Skin, life, b.Fast ? 1f : 0.8f);
         s.SplatWall = WebLook.PlaceSplat(wall, normal, null, b.Fast ? 0.3f : 0.16f, b.Skin);
         s.Joint = TetherJoint(rb, local, wall, b.Fast);
         _tethers.Add(s);
@@ -150,7 +150,7 @@ public static class WebShots
         return false;
     }
 
-    internal static Strand NewStrand(Rigidbody body, Vector3 local, Vector3 wall, Vector3 normal,
+    internal static Strand NewStrand(Rigidbody body, Vector3 local, Vector3 wall,
                                      GameObject splatBody, GameObject splatWall, int skin, float life, float width)
     {
         var s = new Strand

@@ -15,7 +15,7 @@ public static class WebTextures
     public static Texture2D Fibre(int skin) => Get("Fibre", skin, 0, 64, 16, FibrePx);
     public static Texture2D Splat(int skin, int seed) => Get("Splat", skin, seed, 128, 128, SplatPx);
     public static Texture2D AimIcon() => Get("AimIcon", -1, 0, 64, 64, AimPx);
-    private delegate Color Pixel(WebSkinStyle s, System.Random rnd, float u, float v);
+    private delegate Color Pixel(WebSkinStyle s, float u, float v);
     private static Texture2D Get(string kind, int skin, int seed, int w, int h, Pixel px)
     {
         if (_cache.TryGetValue((kind, skin, seed), out Texture2D t) && t != null)
@@ -23,14 +23,18 @@ public static class WebTextures
             return t;
         }
         WebSkinStyle s = WebSkins.Get(skin);
-        // One generator per texture, handed only to the first pixel, which draws the layout from it.
+        // One generator per texture draws its layout before the pixels.
         System.Random rnd = new System.Random(kind.Length * 7919 + skin * 104729 + seed);
+        for (int i = 0; i < _a.Length; i++)
+        {
+            _a[i] = (float)rnd.NextDouble();
+        }
         Color32[] cols = new Color32[w * h];
         for (int y = 0; y < h; y++)
         {
             for (int x = 0; x < w; x++)
             {
-                cols[y * w + x] = px(s, (x == 0 && y == 0) ? rnd : null, (x + 0.5f) / w, (y + 0.5f) / h * 2f - 1f);
+                cols[y * w + x] = px(s, (x + 0.5f) / w, (y + 0.5f) / h * 2f - 1f);
             }
         }
         t = new Texture2D(w, h, TextureFormat.RGBA32, false);
@@ -52,28 +56,15 @@ public static class WebTextures
         n = (n ^ (n >> 13)) * 1274126177u;
         return ((n ^ (n >> 16)) & 0xFFFF) / 65535f;
     }
-    // Layout drawn from the generator for the texture being built (pixel functions run in order).
+    // Layout of the texture being built, drawn by Get.
     private static readonly float[] _a = new float[64];
-    private static int _n;
-    private static void Layout(System.Random rnd, int n)
-    {
-        if (rnd == null)
-        {
-            return;
-        }
-        _n = n;
-        for (int i = 0; i < _a.Length; i++)
-        {
-            _a[i] = (float)rnd.NextDouble();
-        }
-    }
     /// <summary>
     /// Old look: a soft body with a bright core, lengthwise fibres, a shine band and wisps that
     /// wander across it (count from Wisps).
     /// </summary>
-    private static Color StrandPx(WebSkinStyle s, System.Random rnd, float u, float v)
+    private static Color StrandPx(WebSkinStyle s, float u, float v)
     {
-        Layout(rnd, Mathf.Clamp(Mathf.RoundToInt(5f * s.Wisps), 1, 12));
+        int n = Mathf.Clamp(Mathf.RoundToInt(5f * s.Wisps), 1, 12);
         float av = Mathf.Abs(v);
         Color c = Color.Lerp(C(s.Shadow, 0f), C(s.Core, 1f), 1f - av / 0.85f);
         c.a = av < 0.3f ? 1f : (av < 0.85f ? s.BodyAlpha * (1f - (av - 0.3f) / 0.55f * 0.5f) : 0f);
@@ -81,7 +72,7 @@ public static class WebTextures
         c.r *= fib; c.g *= fib; c.b *= fib;
         float sh = Mathf.Clamp01(1f - Mathf.Abs(v + 0.25f) / 0.09f);
         c = Color.Lerp(c, C(s.Shine, Mathf.Max(c.a, sh)), sh * 0.6f);
-        for (int k = 0; k < _n; k++)
+        for (int k = 0; k < n; k++)
         {
             float wv = (0.55f + 0.4f * _a[k * 3]) * Mathf.Sin(u * Tau * (1 + (int)(_a[k * 3 + 1] * 3f)) + _a[k * 3 + 2] * Tau);
             float d = Mathf.Abs(v - wv) / 0.07f;
@@ -97,9 +88,9 @@ public static class WebTextures
     /// New look: three plies twisting along the cable, each rounded and darker in the grooves,
     /// the whole rounded across its width and lit by a shine on the crests.
     /// </summary>
-    private static Color CablePx(WebSkinStyle s, System.Random rnd, float u, float v)
+    private static Color CablePx(WebSkinStyle s, float u, float v)
     {
-        Layout(rnd, Mathf.Clamp(Mathf.RoundToInt(3f * s.Wisps), 0, 8));
+        int n = Mathf.Clamp(Mathf.RoundToInt(3f * s.Wisps), 0, 8);
         float round = Mathf.Sqrt(Mathf.Max(0f, 1f - v * v));
         float q = u * 9f + (v + 1f) * 0.75f;
         float ply = Mathf.Sin((q - Mathf.Floor(q)) * (float)Math.PI);
@@ -109,7 +100,7 @@ public static class WebTextures
             c = Color.Lerp(c, C(s.Shine, 1f), (ply - 0.85f) / 0.15f * 0.7f);
         }
         c.a = Mathf.Clamp01(Mathf.Lerp(s.BodyAlpha, 1f, round) * Mathf.Clamp01((1f - Mathf.Abs(v)) / 0.15f));
-        for (int k = 0; k < _n; k++)
+        for (int k = 0; k < n; k++)
         {
             float wv = Mathf.Sin(u * Tau * 2f + _a[k] * Tau) * (0.85f + 0.1f * _a[k + 8]);
             float d = Mathf.Abs(v - wv) / 0.05f;
@@ -123,7 +114,7 @@ public static class WebTextures
     /// <summary>
     /// One silk fibre for the 3D splat strands: round, with streaks along it.
     /// </summary>
-    private static Color FibrePx(WebSkinStyle s, System.Random rnd, float u, float v)
+    private static Color FibrePx(WebSkinStyle s, float u, float v)
     {
         float round = Mathf.Sqrt(Mathf.Max(0f, 1f - v * v));
         float streak = 0.8f + 0.2f * Hash((int)(v * 8f + 8f), (int)(u * 4f));
@@ -136,16 +127,16 @@ public static class WebTextures
     /// A flat splat seen from above: a wad in the centre, 7 to 11 tapering spokes and sagging rings
     /// between them, with a soft shadow halo. The seed picks the layout.
     /// </summary>
-    private static Color SplatPx(WebSkinStyle s, System.Random rnd, float u, float v)
+    private static Color SplatPx(WebSkinStyle s, float u, float v)
     {
-        Layout(rnd, 7 + (rnd != null ? rnd.Next(5) : 0));
+        int n = 7 + (int)(_a[62] * 5f);
         float x = u * 2f - 1f, y = v;
         float r = Mathf.Sqrt(x * x + y * y);
         float th = (float)Math.Atan2(y, x) / Tau + 0.5f;
         float phase = _a[63];
         float line = 0f;
-        float step = 1f / _n;
-        for (int k = 0; k < _n; k++)
+        float step = 1f / n;
+        for (int k = 0; k < n; k++)
         {
             float len = 0.7f + 0.28f * _a[k];
             float ang = phase + (k + (_a[k + 16] - 0.5f) * 0.35f) * step;
@@ -177,7 +168,7 @@ public static class WebTextures
     /// <summary>
     /// White ring with four ticks and a centre dot; the tint comes from the material.
     /// </summary>
-    private static Color AimPx(WebSkinStyle s, System.Random rnd, float u, float v)
+    private static Color AimPx(WebSkinStyle s, float u, float v)
     {
         float x = u * 2f - 1f;
         float r = Mathf.Sqrt(x * x + v * v);

@@ -17,14 +17,13 @@ public static class WebTies
     {
         if (body == null) return;
         float life = Mathf.Max(Prefs.TetherLife.Value * 2f, 30f);
-        var s = WebShots.NewStrand(body, local, wall, normal, splatA, splatB, skin, life, 1f);
-        float d = Vector3.Distance(body.transform.TransformPoint(local), wall);
-        s.Goal = Mathf.Max(d * 0.15f, 0.4f);
+        var s = WebShots.NewStrand(body, local, wall, splatA, splatB, skin, life, 1f);
         if (!body.isKinematic)
         {
             s.Joint = Joint(body, local, wall);
-            // It starts at the current length and shortens in Update.
-            s.Joint.maxDistance = d;
+            // It starts at the current length and shortens in Update toward the joint's own.
+            s.Goal = s.Joint.maxDistance;
+            s.Joint.maxDistance = Vector3.Distance(body.transform.TransformPoint(local), wall);
         }
         _all.Add(s);
         Net.Strand(5, s.Key, body, local, wall, normal, life, true);
