@@ -22,6 +22,7 @@ public sealed class Rig
     public Rigidbody Pelvis;
     Vector3? _hung;   // where the pinned hands held the pelvis last step
     readonly (Rigidbody rb, Vector3 off)[] _followers = new (Rigidbody, Vector3)[5];
+    readonly Vector3[] _targets = new Vector3[2];   // where each controller was last frame
 
     public static Rig Build(string name, Vector3 at)
     {
@@ -176,12 +177,15 @@ public sealed class Rig
         }
         Pelvis.transform.position = p;
         Controllers.transform.position = p - Vector3.up * PelvisHeight;
-        foreach (var h in new[] { LeftH, RightH })
+        for (int i = 0; i < 2; i++)
         {
+            var h = i == 0 ? LeftH : RightH;
             var c = h.Controller.transform;
+            // A free hand moves as its controller moved over the frame.
+            var target = c.position; var last = _targets[i];
+            _targets[i] = target;
             if (Pinned(h, out var at)) { h.rb.velocity = Vector3.zero; continue; }
-            var target = c.position;
-            h.rb.velocity = dt > 0f ? (target - h.transform.position) / dt : v;
+            h.rb.velocity = dt > 0f ? (target - last) / dt : v;
             h.rb.position = target; h.rb.rotation = c.rotation;
             h.transform.position = target; h.transform.rotation = c.rotation;
         }
