@@ -17,6 +17,7 @@ public static class WebAudio
     private static int _next;
     private static AudioSource _wind;
     private static float _windLevel;
+    private static bool _builtRecorded;   // the "Recorded sounds" value the clip set was built for
 
     public static void Thwip(Vector3 pos, float vol) => Play("thwip", pos, vol, 1f);
     public static void Splat(Vector3 pos, float vol) => Play("splat", pos, vol, 1f);
@@ -56,7 +57,8 @@ public static class WebAudio
 
     /// <summary>
     /// Builds the clip set. A user's file in DataDir/Sounds replaces its clip when custom sounds are on; the
-    /// rest are recorded or synthesized. A file that can't be read keeps the clip it had.
+    /// rest are recorded or synthesized. A file that can't be read keeps the clip it had. The next sound after
+    /// "Recorded sounds" changes builds it again.
     /// </summary>
     public static void Reload()
     {
@@ -73,6 +75,7 @@ public static class WebAudio
         }
         var old = _clips;
         _clips = new Dictionary<string, AudioClip>();
+        _builtRecorded = Prefs.RecordedSounds.Value;
         string dir = Path.Combine(Core.DataDir, "Sounds");
         foreach (string n in Names)
         {
@@ -86,7 +89,7 @@ public static class WebAudio
 
     private static AudioClip Clip(string name)
     {
-        if (_clips == null) Reload();
+        if (_clips == null || _builtRecorded != Prefs.RecordedSounds.Value) Reload();
         return _clips.TryGetValue(name, out var c) ? c : null;
     }
 

@@ -20,6 +20,18 @@ public class AudioTests
 3.0 print
 3.6 print
 ";
+    // "Recorded sounds" off and on again, with no "Reload sounds": the snap is synthesized (0.15 s), then recorded (0.20 s).
+    const string Recorded = @"
+3.7 teleport 0 0 0
+3.7 menu ""Sound/Recorded sounds (off = synthesized)"" false
+3.8 right trigger 1
+4.2 right trigger 0
+4.3 print
+4.4 menu ""Sound/Recorded sounds (off = synthesized)"" true
+4.5 right trigger 1
+4.9 right trigger 0
+5.0 print
+";
 
     static void Put(string dir, byte[] wav)
     {
@@ -43,7 +55,7 @@ public class AudioTests
     [Fact]
     public void J48_SoundsFollowVolumeAndOwnFiles()
     {
-        var o = HostRun.Run(Shots, dir => Put(dir, Wav(22050))).Split("-- t=");
+        var o = HostRun.Run(Shots + Recorded, dir => Put(dir, Wav(22050))).Split("-- t=");
         Assert.Matches(@"sound thwip at .* vol 0\.90 pitch 1\.00 len 0\.50s", o[1]);
         Assert.Matches(@"sound splat at .* vol 0\.40 ", o[1]);
         Assert.Matches(@"sound thwip at .* vol 0\.45 .* len 0\.50s", o[2]);
@@ -51,6 +63,10 @@ public class AudioTests
         // a fall: the looping wind grows louder with speed
         float w1 = HostRun.Num(o[3], @"playing wind .* vol ([\d.]+)"), w2 = HostRun.Num(o[4], @"playing wind .* vol ([\d.]+)");
         Assert.True(w1 > 0f && w2 > w1, $"{w1} {w2}");
+        // the switch alone changes the set; the own thwip stays
+        Assert.Matches(@"sound snap at .* len 0\.15s", o[5]);
+        Assert.Matches(@"sound thwip at .* len 0\.50s", o[5]);
+        Assert.Matches(@"sound snap at .* len 0\.20s", o[6]);
     }
 
     [Fact]
