@@ -103,15 +103,17 @@ public static class WebShots
         var d = b.Vel.normalized;
         float push = Prefs.ShotPower.Value * (b.Fast ? 2.5f : 1f);
         float life = Prefs.TetherLife.Value;
-        // Another player's ball only shows; its owner does the rest.
-        if (b.Visual || !loose)
+        // Another player's ball only shows; its owner does the rest. Players' bodies are driven over the
+        // network, kinematic or not, so they are asked for before the loose check.
+        byte bone = 0; Vector3 boneLocal = default;
+        byte player = b.Visual ? Net.NoBody : Net.PlayerAt(rb, hit.point, out bone, out boneLocal);
+        if (b.Visual || (!loose && player == Net.NoBody))
         {
             if (!b.Visual) WebBridges.Hit(hit.collider, hit.point, b.Vel * (0.3f * push));
             KeepSplat(splat, life);
             return;
         }
 
-        byte player = Net.PlayerAt(rb, hit.point, out byte bone, out Vector3 boneLocal);
         if (player == Net.SelfBody) { KeepSplat(splat, 2f); return; }
         bool found = Glue(hit.point, d, out var wall, out var normal);
         if (player != Net.NoBody)

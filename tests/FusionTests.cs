@@ -161,6 +161,21 @@ public class FusionTests
     }
 
     [Fact]
+    public void J29_WebBallOnAPlayerPushesAndTiesThem()
+    {
+        var (a, b) = HostPair.Files("fusion_ball_a.txt", "fusion_ball_b.txt");
+        // the shot, the hit and the trap; there they are pushed toward the wall, buzz, and a strand runs to the wall
+        Assert.Contains("net sent WebEventMessage 51 B x3", a[1]);
+        Assert.True(V(b[1], "player pos .*? vel").z > 1f, b[1]);
+        Assert.Contains("buzz left 0.10s 0.80", b[1]);
+        Assert.Matches(@"line Web Line \d+ \([-\d.]+, [-\d.]+, 6\.00\) -> \([-\d.]+, [-\d.]+, 3\.\d+\)", b[1]);
+        // safe mode: only the shot is sent and they stay put
+        (a, b) = HostPair.Files("fusion_ball_a.txt", "fusion_ball_b_safe.txt");
+        Assert.Matches(@"net sent WebEventMessage 51 B\r?\n", a[1]);
+        Assert.True((V(b[1], "player pos") - new Vector3(0, 0, 3.5f)).magnitude < 0.01f, b[1]);
+    }
+
+    [Fact]
     public void J65_RipYourselfFree()
     {
         var (a, b) = Pair("j65");
