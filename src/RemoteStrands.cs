@@ -122,15 +122,7 @@ namespace WebSlinger
                     if (s.Body == null || !s.Body.gameObject.activeInHierarchy) { Remove(i); continue; }
                 }
 
-                var hp = Point(s);
-                var vs = s.View.Strand;
-                vs.StartPin = s.Wall; vs.EndPin = hp;
-                // The 2% slack is recomputed each frame, so the strand follows a moving target.
-                vs.SetLength(Vector3.Distance(hp, s.Wall) * 1.02f);
-                vs.Simulate(dt, Physics.gravity, 2.0f, 6);
-                // Fade out over the last second and a half instead of an instant pop.
-                s.View.Fade = Mathf.Clamp01((s.Life - s.Age) / 1.5f);
-                s.View.Draw(null);
+                WebShots.Drape(s.View, s.Wall, Point(s), s.Age, s.Life, dt);
             }
         }
 

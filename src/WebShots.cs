@@ -171,14 +171,21 @@ public static class WebShots
     {
         s.Age += dt;
         if (s.Age > s.Life || s.Body == null || !s.Body.gameObject.activeInHierarchy || !s.View.Alive) return false;
-        var hp = s.Body.transform.TransformPoint(s.Local);
-        var vs = s.View.Strand;
-        vs.StartPin = s.Wall; vs.EndPin = hp;
-        vs.SetLength(Vector3.Distance(hp, s.Wall) * 1.02f);
-        vs.Simulate(dt, Physics.gravity, 2.0f, 6);
-        s.View.Fade = Mathf.Clamp01((s.Life - s.Age) / 1.5f);
-        s.View.Draw(null);
+        Drape(s.View, s.Wall, s.Body.transform.TransformPoint(s.Local), s.Age, s.Life, dt);
         return true;
+    }
+
+    // Hangs a strand from wall to the body point hp and draws it; remote strands use it too.
+    internal static void Drape(WebLineView view, Vector3 wall, Vector3 hp, float age, float life, float dt)
+    {
+        var vs = view.Strand;
+        vs.StartPin = wall; vs.EndPin = hp;
+        // The 2% slack is recomputed each frame, so the strand follows a moving target.
+        vs.SetLength(Vector3.Distance(hp, wall) * 1.02f);
+        vs.Simulate(dt, Physics.gravity, 2.0f, 6);
+        // Fade out over the last second and a half instead of an instant pop.
+        view.Fade = Mathf.Clamp01((life - age) / 1.5f);
+        view.Draw(null);
     }
 
     internal static void Drop(List<Strand> list, int i, bool tell = true)
