@@ -270,8 +270,10 @@ public static class BodyTilt
             var outG = -pelvis.right;
             GlideLeg(bones[3], bones[4], fwdG, outG, glide);
             GlideLeg(bones[5], bones[6], fwdG, -outG, glide * 0.9f);
-            // Arches the lower back by up to 12° at a full glide.
+            // Arches the lower back by up to 12° at a full glide, and puts the chest back again.
             if (lowerSpine != null) lowerSpine.rotation = Quaternion.AngleAxis(-12f * glide, -outG) * lowerSpine.rotation;
+            upperSpine.rotation = rootRot;
+            upperSpine.position = rootPos;
         }
 
         // What was written, so the next call can tell whether each bone still holds it.

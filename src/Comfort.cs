@@ -16,6 +16,7 @@ namespace WebSlinger
         // movement doesn't get a permanent tunnel.
         static GameObject _go;
         static Material _mat;
+        static Mesh _mesh;
         static Transform _parent;
         static float _alpha;
 
@@ -66,7 +67,9 @@ namespace WebSlinger
             _go.transform.localPosition = new Vector3(0f, 0f, 0.12f);
             _go.transform.localRotation = Quaternion.identity;
 
-            var mesh = new Mesh();
+            // The last quad's mesh goes with it; destroying its object leaves the mesh behind.
+            if (_mesh != null) Object.Destroy(_mesh);
+            var mesh = _mesh = new Mesh();
             mesh.vertices = new Il2CppStructArray<Vector3>(new[] {
                 new Vector3(-0.42f, -0.42f, 0f), new Vector3(0.42f, -0.42f, 0f),
                 new Vector3(-0.42f, 0.42f, 0f), new Vector3(0.42f, 0.42f, 0f) });

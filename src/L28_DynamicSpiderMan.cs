@@ -88,11 +88,11 @@ namespace WebSlinger
         private void Rebuild()
         {
             _sim.Write(_g);
-            int nShadow = _g.V.Count, nStrand = _g.SV.Count;
-            var vs = new Vector3[nShadow + nStrand];
-            var uv = new Vector2[nShadow + nStrand];
-            var cs = new Color[nShadow + nStrand];
-            for (int i = 0; i < nShadow; i++)
+            int nStrand = _g.V.Count, nShadow = _g.SV.Count;
+            var vs = new Vector3[nStrand + nShadow];
+            var uv = new Vector2[nStrand + nShadow];
+            var cs = new Color[nStrand + nShadow];
+            for (int i = 0; i < nStrand; i++)
             {
                 vs[i] = _g.V[i];
                 uv[i] = new Vector2(_g.U[i], _g.W[i]);
@@ -113,24 +113,24 @@ namespace WebSlinger
                 col.b = Mathf.Max(col.b, _floor); col.a = 1f;
                 cs[i] = col;
             }
-            // strands: dark, alpha from the sim
-            for (int i = 0; i < nStrand; i++)
+            // shadow strips: dark, alpha from the sim
+            for (int i = 0; i < nShadow; i++)
             {
-                vs[nShadow + i] = _g.SV[i];
-                uv[nShadow + i] = new Vector2(0.5f, 0.5f);
-                cs[nShadow + i] = new Color(0f, 0f, 0f, _g.SA[i]);
+                vs[nStrand + i] = _g.SV[i];
+                uv[nStrand + i] = new Vector2(0.5f, 0.5f);
+                cs[nStrand + i] = new Color(0f, 0f, 0f, _g.SA[i]);
             }
             var ti = new int[_g.ST.Count];
-            // Strand indices from the sim count from the first strand vertex, and strand vertices
-            // sit after the shadow vertices in the shared array, so each index is shifted by
-            // nShadow.
-            for (int i = 0; i < ti.Length; i++) ti[i] = _g.ST[i] + nShadow;
+            // Shadow indices from the sim count from the first shadow vertex, and shadow vertices
+            // sit after the strand vertices in the shared array, so each index is shifted by
+            // nStrand.
+            for (int i = 0; i < ti.Length; i++) ti[i] = _g.ST[i] + nStrand;
             // Clearing first keeps the old triangles from pointing past the end of a shorter
             // vertex array while the new one is assigned.
             _mesh.Clear();
             // Unity's default 16-bit index buffer can only address 65535 vertices, so the wider
             // format has to be set before the vertex arrays are assigned.
-            if (nShadow + nStrand > 65000) _mesh.indexFormat = IndexFormat.UInt32;
+            if (nStrand + nShadow > 65000) _mesh.indexFormat = IndexFormat.UInt32;
             _mesh.vertices = vs; _mesh.uv = uv; _mesh.colors = cs;
             _mesh.subMeshCount = 2;
             _mesh.SetTriangles(ti, 0);

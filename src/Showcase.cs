@@ -287,7 +287,7 @@ public static class Showcase
                 if (c != null) c.targetTexture = null;   // detach before freeing the target
                 Object.Destroy(go);
             }
-            if (rt != null) rt.Release();
+            if (rt != null) { rt.Release(); Object.Destroy(rt); }
         }
     }
 

@@ -153,6 +153,8 @@ namespace WebSlinger
             // An existing pin is kept as-is. Touch and line state are not checked again until the
             // trigger lets go.
             if (g.Joint != null) { g.Stuck = true; return; }
+            // No pin from here on, so a step that the game's hand held no longer counts as stuck.
+            g.Stuck = false;
 
             // a free line (attached and not gripped, or still flying) is given up to
             // stick; an idle hand needs a recent squeeze
