@@ -371,7 +371,7 @@ namespace WebSlinger
                 WebShots.Clear();
                 WebTies.Clear();
                 WebBridges.RemoveOwner(255);
-                if (FusionLoaded) SendFusionEvent(9, Vector3.zero, Vector3.zero, 0, 0);
+                if (FusionLoaded) SendFusionEvent(WebEventData.ClearAll, Vector3.zero, Vector3.zero, 0, 0);
             });
 
             // Help first, small->big, colour-coded
@@ -708,7 +708,7 @@ namespace WebSlinger
                         stuck.PlayerBone, stuck.PlayerLocal,
                         worldAt, other.AnchorNormal,
                         Mathf.Max(Prefs.TetherLife.Value * 2f, 30f),
-                        kind: 2);
+                        kind: WebEventData.LayerFired);
                     // Hand splats are not in the protocol, so they clean up.
                     var hs = stuck.TakeSplat();
                     var hs2 = other.TakeSplat();
@@ -762,7 +762,7 @@ namespace WebSlinger
                     Haptics.Pulse(Left.Controller, 0.3f, 1f);
                     Haptics.Pulse(Right.Controller, 0.3f, 1f);
                     if (FusionLoaded)
-                        SendFusionEvent(3, a, b, made.Id, layer);
+                        SendFusionEvent(WebEventData.Bridge, a, b, made.Id, layer);
                 }
             }
             else if (anchored && _bridge.Progress > 0f && Time.time > _bridgeBuzz)
@@ -827,7 +827,7 @@ namespace WebSlinger
                     {
                         // Kind carries impact; speed matches the local shot.
                         float spd = Prefs.ShotSpeed * (impact ? 0.85f : 1f);
-                        SendFusionEvent((byte)(impact ? 2 : 1),
+                        SendFusionEvent(impact ? WebEventData.ImpactShot : WebEventData.Shot,
                             from + dir * 0.12f, dir * spd + handVel * 0.6f);
                     }
                     break;
