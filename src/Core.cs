@@ -900,15 +900,15 @@ namespace WebSlinger
             {
                 // Preview the same shot a full trigger press would make,
                 // including the assist nudge.
-                foreach (var h in new[] { Right, Left })      // hands win ties
+                foreach (var h in new[] { Right, Left })
                 {
                     var c = h.Controller;
                     // The right hand is checked first and the loop stops at the first hit, so the
                     // right hand wins when both aim.
-                    var rh = h.Left ? BoneLib.Player.LeftHand : BoneLib.Player.RightHand;
-                    if (c == null || rh == null) continue;
+                    var hand = h.Left ? BoneLib.Player.LeftHand : BoneLib.Player.RightHand;
+                    if (c == null || hand == null) continue;
                     if (h.State != WebHand.Mode.Idle ||
-                        InputGate.Blocked(rh, Controls.Grip(c)))
+                        InputGate.Blocked(hand, Controls.Grip(c)))
                         continue;
                     // The preview only shows while the press is live, so it
                     // agrees with a real shot in both trigger styles.
@@ -917,7 +917,7 @@ namespace WebSlinger
                     // the button not yet counted as pressed.
                     if (tr < 0.1f || tr >= 0.55f || c.GetPrimaryInteractionButton())
                         continue;
-                    var from = rh.transform.position;
+                    var from = hand.transform.position;
                     var dir = Aim.Direction(c, h.Left);
                     // Over a webbable enemy the marker lands exactly where
                     // the shot would stick.
@@ -958,10 +958,10 @@ namespace WebSlinger
             // gives 0.022, 200 m gives 0.8. With no head, 5 m is assumed.
             float d = Mathf.Clamp((head != null ? Vector3.Distance(head.position, at) : 5f) * 0.008f, 0.022f, 0.8f);
             // Pulled 5 cm toward the head so the marker does not sink into the surface.
-            var dirUp = head != null ? (head.position - at).normalized : Vector3.up;
+            var toHead = head != null ? (head.position - at).normalized : Vector3.up;
             _reticle.positionCount = 2;
-            _reticle.SetPosition(0, at + dirUp * 0.05f - Vector3.up * d * 0.5f);
-            _reticle.SetPosition(1, at + dirUp * 0.05f + Vector3.up * d * 0.5f);
+            _reticle.SetPosition(0, at + toHead * 0.05f - Vector3.up * d * 0.5f);
+            _reticle.SetPosition(1, at + toHead * 0.05f + Vector3.up * d * 0.5f);
             _reticle.startWidth = d;
             _reticle.endWidth = d;
         }
