@@ -114,7 +114,7 @@ public sealed class WebHand
     /// <summary>
     /// Holding is reported as Attached (2), so a guide hand looks like an attached line to peers.
     /// </summary>
-    public byte SyncMode => State == Mode.Holding ? (byte)2 : (byte)State;
+    public byte SyncMode => State == Mode.Holding ? (byte)Mode.Attached : (byte)State;
     /// <summary>
     /// Bit 1: untargeted endless flight. Bit 2: sky anchor while anything is out. Bit 4: killed
     /// within the last 0.6 s.
