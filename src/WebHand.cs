@@ -228,7 +228,7 @@ public sealed class WebHand
 
         _grip = Controls.Grip(controller);
         // The grip amount only feeds this check while idle; once a line is out, 0 is passed.
-        bool grip = InputGate.HandBusy(hand, State == Mode.Idle ? _grip : 0f);
+        bool busy = InputGate.HandBusy(hand, State == Mode.Idle ? _grip : 0f);
         bool pick = InputGate.Holds(hand);
         bool menu = InputGate.MenuFor(Left);
 
@@ -255,7 +255,7 @@ public sealed class WebHand
 
         // Gun or a keep grip owns this hand — and stays shut through the same press,
         // so releasing the grip later doesn't fire.
-        if (grip || menu) _blockedUntilRelease = true;
+        if (busy || menu) _blockedUntilRelease = true;
         else if (!rawP) _blockedUntilRelease = false;
         // While blocked, the trigger can't start a press. It can only keep one that was already
         // held.
@@ -348,7 +348,7 @@ public sealed class WebHand
             return;
         }
 
-        if (pressed && !grip)
+        if (pressed && !busy)
         {
             // _double.Press runs on every press so the tap history stays current. A zip also needs
             // a release pending from a quick first tap.
@@ -372,15 +372,15 @@ public sealed class WebHand
                 }
 
                 // Squeezing the grip while firing makes the line zip as soon as it attaches.
-                _gripZip = Prefs.GripZip.Value && _grip > 0.6f && !grip;
+                _gripZip = Prefs.GripZip.Value && _grip > 0.6f && !busy;
                 Fire();
             }
             _pressTime = now;
         }
 
         // A grip-zip or zip in flight survives letting go of the trigger.
-        bool gripHeld = State == Mode.Flying && (_gripZip || _zipping);
-        if (released && State != Mode.Idle && !gripHeld)
+        bool zipInFlight = State == Mode.Flying && (_gripZip || _zipping);
+        if (released && State != Mode.Idle && !zipInFlight)
         {
             // A tap shorter than 0.25 s waits one double-tap window before releasing, so a second
             // tap can turn it into a zip.
@@ -690,11 +690,11 @@ public sealed class WebHand
         // Struck — become a line stuck to whatever it just hit.
         if (s.HeadJustStuck && s.Age < 1.4f && s.HeadTravel <= Prefs.SkyWebLength + 2f)
         {
-            var la = s.HeadHit - s.HeadFrom;
-            float ll = la.magnitude;
+            var seg = s.HeadHit - s.HeadFrom;
+            float len = seg.magnitude;
             // Recasts along the head's last segment, 0.2 m further, to get a RaycastHit for
             // SetTarget.
-            if (ll > 0.001f && Cast.Ray(s.HeadFrom, la / ll, ll + 0.2f, out var hit, false))
+            if (len > 0.001f && Cast.Ray(s.HeadFrom, seg / len, len + 0.2f, out var hit, false))
             {
                 _stream.Destroy();
                 _stream = null;
