@@ -653,8 +653,7 @@ public sealed class WebHand
             return;
         }
 
-        float shown = Vector3.Distance(_tip, from);
-        _view.Strand.SetLength(shown * 1.03f);
+        _view.Strand.SetLength(Vector3.Distance(_tip, from) * 1.03f);
     }
 
     private void Pour(float dt)
@@ -829,8 +828,7 @@ public sealed class WebHand
         {
             // For example, wrapped 3 m with this hand 2 m from the pivot gives 5 m, but never less
             // than wrapped plus 0.4 m.
-            float free = Mathf.Max(o.Rope.WrappedLength + mine, o.Rope.WrappedLength + 0.4f);
-            o.Rope.Length = free;
+            o.Rope.Length = Mathf.Max(o.Rope.WrappedLength + mine, o.Rope.WrappedLength + 0.4f);
         }
 
         _owner = o;
