@@ -117,7 +117,7 @@ public static class Net
         _pending.RemoveAll(p => p.Key == key);
         // Dropping the queued copy first means a strand removed before its body was known is never
         // sent at all.
-        try { FSendEvent(7, Vector3.zero, key); } catch { }
+        try { FSendEvent(WebEventData.StrandGone, Vector3.zero, key); } catch { }
     }
 
     // One-shot events other clients mirror locally.
