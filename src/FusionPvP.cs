@@ -90,7 +90,7 @@ public class WebEventData : LabFusion.Network.Serialization.INetSerializable
     // WebHand.SyncMode bytes (WebHand.Mode; Holding is sent as PinWait)
     public const byte ModeNone = 0, ModeShot = 1, ModePinWait = 2, ModeStream = 3;
     // Layer: 0 a light tether (1 a strong one), 2 a two-hand player tie
-    public const byte LayerLight = 0, LayerFired = 2;
+    public const byte LayerLight = 0, LayerTie = 2;
 
     public byte Kind;
     public Vector3 A, B, C;
@@ -256,7 +256,7 @@ public static class FusionPvP
         int id = FusionSync.PlayerId(rm);
         if (id < 0) return 0;
         // Being safe ourselves also means we web nobody.
-        if (Safe || IsSafe((byte)id)) return 255;
+        if (Safe || IsSafe((byte)id)) return Net.Protected;
         var pr = rm.physicsRig;
         if (pr == null) return 0;
 
@@ -314,7 +314,7 @@ public static class FusionPvP
     {
         if (!NetworkInfo.HasServer) return;
         // Outside Layer 2, no more than three of our traps sit on one player at once.
-        if (kind != 2 && RemoteStrands.CountOn(player) >= 3) return;   // a thread pinning leaves nobody a way out
+        if (kind != WebEventData.LayerTie && RemoteStrands.CountOn(player) >= 3) return;   // a thread pinning leaves nobody a way out
         var e = new WebEventData
         {
             Kind = WebEventData.TrapPlayer, Target = player, Index = bone,

@@ -40,7 +40,7 @@ namespace WebSlinger
         {
             bool fired = e.Kind == WebEventData.TrapPlayer;
             // Fired strands track a player bone, never an entity, so Entity is forced to 0.
-            bool tie = e.Kind == WebEventData.Tie || (fired && e.Layer == WebEventData.LayerFired);
+            bool tie = e.Kind == WebEventData.Tie || (fired && e.Layer == WebEventData.LayerTie);
             var s = new Strand
             {
                 Owner = owner,
