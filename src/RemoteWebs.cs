@@ -13,7 +13,7 @@ namespace WebSlinger
     /// </summary>
     public static class RemoteWebs
     {
-        static readonly Dictionary<byte, Remote> _r = new();
+        static readonly Dictionary<byte, Remote> _remotes = new();
 
         /// <summary>
         /// One hand's worth of display state. It holds either a line View or a Stream, and Last
@@ -46,7 +46,7 @@ namespace WebSlinger
             {
                 DropView();
                 Stream?.Destroy(); Stream = null;
-                Last = 0;
+                Last = WebEventData.ModeNone;
             }
         }
         sealed class Remote
@@ -61,7 +61,7 @@ namespace WebSlinger
 
         public static void OnState(byte sender, WebStateData d)
         {
-            if (!_r.TryGetValue(sender, out var r)) _r[sender] = r = new Remote();
+            if (!_remotes.TryGetValue(sender, out var r)) _remotes[sender] = r = new Remote();
             r.Data = d; r.Last = Time.time;
         }
 
@@ -117,9 +117,9 @@ namespace WebSlinger
             // Strands are updated before the early return so they keep simulating and expiring
             // even when no remote states are held.
             RemoteStrands.Update(dt);
-            if (_r.Count == 0) return;
+            if (_remotes.Count == 0) return;
             List<byte> stale = null;
-            foreach (var kv in _r)
+            foreach (var kv in _remotes)
             {
                 var r = kv.Value;
                 // Turning ShowOthers off counts as stale too, so every entry is torn down and
@@ -147,7 +147,7 @@ namespace WebSlinger
                 r.Glide = Mathf.Lerp(r.Glide, r.Data.Glide / 255f, k);
                 HandPoses.UpdateRemote(pr.artOutput, r.Data.Pose, dt);
             }
-            if (stale != null) foreach (var s in stale) _r.Remove(s);
+            if (stale != null) foreach (var s in stale) _remotes.Remove(s);
         }
 
         static void Draw(Side s, byte skin, byte mode, byte flags, List<Vector3> pts, Hand hand, float dt)
@@ -182,12 +182,12 @@ namespace WebSlinger
                 }
                 else s.Stream.Destroy();
                 s.Stream = null;
-                if (mode == WebEventData.ModeNone) { s.Last = 0; return; }
+                if (mode == WebEventData.ModeNone) { s.Last = WebEventData.ModeNone; return; }
             }
             if (mode == WebEventData.ModeNone || pts.Count == 0)
             {
                 if (s.View != null) LetGo(s, hp, cleared);
-                s.Last = 0; return;
+                s.Last = WebEventData.ModeNone; return;
             }
             bool pin = mode == WebEventData.ModePinWait;
 
@@ -196,12 +196,12 @@ namespace WebSlinger
             if (s.View != null && s.Last == WebEventData.ModePinWait &&
                 (mode == WebEventData.ModeShot ||
                  (pin && s.Body == null && Vector3.Distance(pts[0], s.Anchor) > 1.5f)))
-            { LetGo(s, hp, false); s.Last = 0; }
+            { LetGo(s, hp, false); s.Last = WebEventData.ModeNone; }
 
             if (s.View == null)
             {
                 // Pinning at the same spot again: reuse the web already pinned there, splat and all.
-                if (pin && s.Last == 0 && DanglingWebs.TakePinnedAt(pts[0], 0.3f, out var rv, out var rs))
+                if (pin && s.Last == WebEventData.ModeNone && DanglingWebs.TakePinnedAt(pts[0], 0.3f, out var rv, out var rs))
                 { s.View = rv; s.Splat = rs; s.Body = null; s.Sky = false; }
                 else
                 {
@@ -291,7 +291,7 @@ namespace WebSlinger
         internal static void PullsOnMe(byte me, List<FusionPvP.Pull> into)
         {
             into.Clear();
-            foreach (var kv in _r)
+            foreach (var kv in _remotes)
             {
                 var d = kv.Value.Data;
                 // Pulls use a stricter 0.5 s freshness than the 1.5 s display timeout. Player
@@ -308,7 +308,7 @@ namespace WebSlinger
         public static bool TryGetTilt(byte id, out Quaternion tilt, out LegAngles legs, out float glide)
         {
             tilt = Quaternion.identity; legs = default; glide = 0;
-            if (!_r.TryGetValue(id, out var r)) return false;
+            if (!_remotes.TryGetValue(id, out var r)) return false;
             // Stale entries report failure with identity and zero outputs, the same as unknown
             // ids.
             if (Time.time - r.Last > 1.5f) return false;
@@ -319,8 +319,8 @@ namespace WebSlinger
         public static void Clear()
         {
             // Views are destroyed before the map is cleared, since nothing else references them.
-            foreach (var r in _r.Values) { r.L.DropAll(); r.R.DropAll(); }
-            _r.Clear();
+            foreach (var r in _remotes.Values) { r.L.DropAll(); r.R.DropAll(); }
+            _remotes.Clear();
             RemoteStrands.Clear();
             FusionPvP.Clear();
         }
