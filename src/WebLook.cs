@@ -33,7 +33,7 @@ public static class WebLook
     /// A negative skin means the local player's preference. Other values wrap into the style list,
     /// so with five styles skin 7 becomes 2.
     /// </summary>
-    private static int S(int skin)
+    private static int SkinIndex(int skin)
     {
         if (skin >= 0)
         {
@@ -147,7 +147,7 @@ public static class WebLook
     /// </summary>
     public static void Tint(Material m, Color c)
     {
-        if (!(m == null))
+        if (m != null)
         {
             if (m.HasProperty("_BaseColor"))
             {
@@ -161,7 +161,7 @@ public static class WebLook
     }
     public static Material WebFor(int skin)
     {
-        skin = S(skin);
+        skin = SkinIndex(skin);
         bool cable = Prefs.NewLook;
         // The cable look is offset by 1000, so both looks cache separately as long as there are
         // fewer than 1000 skins.
@@ -207,14 +207,14 @@ public static class WebLook
     }
     public static Material SplatMat(int skin, int i)
     {
-        skin = S(skin);
+        skin = SkinIndex(skin);
         if (!_splats.TryGetValue(skin, out var list) || list == null)
         {
-            list = new Material[4];
+            list = new Material[SplatVariants];
             _splats[skin] = list;
         }
         // Wraps any index, negative too, into 0..3. For example, -1 gives 3 and 1048575 gives 3.
-        i = (i % 4 + 4) % 4;
+        i = (i % SplatVariants + SplatVariants) % SplatVariants;
         if (list[i] == null)
         {
             Texture2D tex = null;
@@ -233,7 +233,7 @@ public static class WebLook
     }
     public static Color SkinColor(int skin)
     {
-        WebSkinStyle s = WebSkins.Get(S(skin));
+        WebSkinStyle s = WebSkins.Get(SkinIndex(skin));
         return new Color(s.Core[0], s.Core[1], s.Core[2], 1f);
     }
     /// <summary>
@@ -250,7 +250,7 @@ public static class WebLook
         }
         else
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < SplatVariants; i++)
             {
                 SplatMat(-1, i);
             }
@@ -274,7 +274,7 @@ public static class WebLook
             lr.textureMode = LineTextureMode.Tile;
             // Textured widths grow by Band and the skin width. For example, 0.01 at skin width 1
             // becomes 0.018.
-            width *= Band * WebSkins.Get(S(skin)).Width;
+            width *= Band * WebSkins.Get(SkinIndex(skin)).Width;
         }
         lr.startWidth = width;
         lr.endWidth = width;
@@ -290,7 +290,7 @@ public static class WebLook
     private static readonly Dictionary<int, Material> _fibres = new Dictionary<int, Material>();
     public static Material FibreFor(int skin)
     {
-        skin = S(skin);
+        skin = SkinIndex(skin);
         if (_fibres.TryGetValue(skin, out var mat))
         {
             if (mat != null)
@@ -337,7 +337,7 @@ public static class WebLook
             Vector3 cen = new Vector3((R() - 0.5f) * radius * 0.08f, (R() - 0.5f) * radius * 0.08f, -offs[i] * (radius / 0.3f));
             // The middle layer mirrors its U coordinate so it does not repeat the layer below.
             bool flip = i % 2 == 1;
-            int b2 = v.Count;
+            int first = v.Count;
             v.Add(cen - right - up);
             v.Add(cen + right - up);
             v.Add(cen + right + up);
@@ -346,30 +346,30 @@ public static class WebLook
             u.Add(new Vector2(!flip ? 1f : 0f, 0f));
             u.Add(new Vector2(!flip ? 1f : 0f, 1f));
             u.Add(new Vector2(flip ? 1f : 0f, 1f));
-            tris.Add(b2);
-            tris.Add(b2 + 1);
-            tris.Add(b2 + 2);
-            tris.Add(b2);
-            tris.Add(b2 + 2);
-            tris.Add(b2 + 3);
+            tris.Add(first);
+            tris.Add(first + 1);
+            tris.Add(first + 2);
+            tris.Add(first);
+            tris.Add(first + 2);
+            tris.Add(first + 3);
         }
         // Adds one or two strands.
         int strands = 1 + rnd.Next(2);
         for (int s = 0; s < strands; s++)
         {
-            float a2 = R() * (float)Math.PI * 2f;
-            Vector3 ax = new Vector3(Mathf.Cos(a2), Mathf.Sin(a2), 0f);
+            float ang = R() * (float)Math.PI * 2f;
+            Vector3 ax = new Vector3(Mathf.Cos(ang), Mathf.Sin(ang), 0f);
             Vector3 side = new Vector3(-ax.y, ax.x, 0f);
             float r0 = radius * (0.03f + R() * 0.1f);
             float len = radius * (0.3f + R() * 0.25f);
             float bulge = radius * (0.08f + R() * 0.16f);
-            float half2 = 0.007f + R() * 0.005f;
-            int bs = v.Count;
+            float width = 0.007f + R() * 0.005f;
+            int first = v.Count;
             float d = 0f;
             Vector3 prev = Vector3.zero;
             for (int k = 0; k <= 8; k++)
             {
-                float t = (float)k / 8f;
+                float t = k / 8f;
                 // Runs outward from r0 to len, arches away from the surface with its peak near the
                 // middle and a 4 mm floor, and wiggles sideways.
                 Vector3 pos = ax * Mathf.Lerp(r0, len, t) + Vector3.back * (bulge * Mathf.Sin(t * (float)Math.PI) * (1f - 0.35f * t) + 0.004f) + side * (Mathf.Sin(t * 3.1f + s) * radius * 0.03f);
@@ -379,7 +379,7 @@ public static class WebLook
                 }
                 prev = pos;
                 // Width tapers to 45% at the tip.
-                float w = half2 * Mathf.Lerp(1f, 0.45f, t) * Band;
+                float w = width * Mathf.Lerp(1f, 0.45f, t) * Band;
                 v.Add(pos - side * w * 0.5f);
                 v.Add(pos + side * w * 0.5f);
                 // U is distance travelled, so the tiled texture keeps an even density along the
@@ -390,7 +390,7 @@ public static class WebLook
                 {
                     // q is the first vertex of the previous pair. The two triangles join that pair
                     // to the current one.
-                    int q = bs + (k - 1) * 2;
+                    int q = first + (k - 1) * 2;
                     barbTris.Add(q);
                     barbTris.Add(q + 1);
                     barbTris.Add(q + 3);
@@ -451,7 +451,7 @@ public static class WebLook
         for (int i = _splatMeshes.Count - 1; i >= 0; i--)
         {
             (GameObject, Mesh) e = _splatMeshes[i];
-            if (!(e.Item1 != null))
+            if (e.Item1 == null)
             {
                 if (e.Item2 != null)
                 {
@@ -468,7 +468,7 @@ public static class WebLook
         {
             try
             {
-                return LiveSplat.Place(point, normal, parent, radius, skin, Plain, FibreFor(skin), WebSkins.Get(S(skin)));
+                return LiveSplat.Place(point, normal, parent, radius, skin, Plain, FibreFor(skin), WebSkins.Get(SkinIndex(skin)));
             }
             catch (Exception ex)
             {
@@ -496,7 +496,7 @@ public static class WebLook
         go.transform.rotation = Quaternion.LookRotation(-normal) * Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.forward);
         try
         {
-            WebLit.LightObject(go, point, normal, 0.04f + WebSkins.Get(S(skin)).Glow * 0.6f);
+            WebLit.LightObject(go, point, normal, 0.04f + WebSkins.Get(SkinIndex(skin)).Glow * 0.6f);
         }
         catch
         {
