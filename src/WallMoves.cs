@@ -37,7 +37,7 @@ namespace WebSlinger
         private static readonly Grip _l = new Grip();
         private static readonly Grip _r = new Grip();
 
-        private static bool _aWas;
+        private static bool _jumpWas;
 
         public static bool Climbing => _l.Stuck || _r.Stuck;
         public static bool Stuck(bool left) => left ? _l.Stuck : _r.Stuck;
@@ -69,8 +69,8 @@ namespace WebSlinger
             // jump comes from the right controller, on the press edge only
             bool jumpNow = Controls.Jump(rc);
             // True only on the first step the button is down, so holding jump fires once.
-            bool jump = jumpNow && !_aWas;
-            _aWas = jumpNow;
+            bool jump = jumpNow && !_jumpWas;
+            _jumpWas = jumpNow;
 
             Vector2 stick = Controls.Stick(lc);
             var head = BoneLib.Player.Head;
@@ -201,26 +201,26 @@ namespace WebSlinger
 
             // The joint lives on the hand's rigidbody. Unpin destroys it, and that is the only
             // thing holding the hand.
-            var jj = rb.gameObject.AddComponent<ConfigurableJoint>();
-            jj.autoConfigureConnectedAnchor = false;
+            var joint = rb.gameObject.AddComponent<ConfigurableJoint>();
+            joint.autoConfigureConnectedAnchor = false;
             // anchor = the hand's own origin (anchor is in the joint's own space)
-            jj.anchor = Vector3.zero;
+            joint.anchor = Vector3.zero;
             Vector3 at = rb.position;
             // With no connected body, Unity reads connectedAnchor in world space, so the hand is
             // pinned where it stands.
-            jj.connectedBody = body;
+            joint.connectedBody = body;
             // the same point, written in the wall's own space so a moving wall
             // carries the hand with it
-            jj.connectedAnchor = body != null
+            joint.connectedAnchor = body != null
                 ? body.transform.InverseTransformPoint(at)
                 : at;
             // pin position and rotation
-            jj.xMotion = jj.yMotion = jj.zMotion = ConfigurableJointMotion.Locked;
-            jj.angularXMotion = jj.angularYMotion = jj.angularZMotion = ConfigurableJointMotion.Locked;
+            joint.xMotion = joint.yMotion = joint.zMotion = ConfigurableJointMotion.Locked;
+            joint.angularXMotion = joint.angularYMotion = joint.angularZMotion = ConfigurableJointMotion.Locked;
             // Hand and wall don't collide with each other through the joint.
-            jj.enableCollision = false;
+            joint.enableCollision = false;
 
-            g.Joint = jj;
+            g.Joint = joint;
             g.Point = at;
             g.Normal = normal;
         }
@@ -501,13 +501,13 @@ namespace WebSlinger
 
             Vector3 want = fwd * stick.y + right * stick.x;
             // A diagonal stick is capped at full strength, not √2.
-            float dir = Mathf.Clamp01(want.magnitude);
+            float amount = Mathf.Clamp01(want.magnitude);
 
             float mul = Mathf.Clamp(Prefs.AirSpeed.Value, 0f, 3f);
             bool swinging = Core.Left.Swinging || Core.Right.Swinging;
 
             // While swinging, the steering limit is 5 × setting instead of 9.
-            PlayerBody.AddVelocity(WallMath.AirPush(PlayerBody.Velocity, want, dir,
+            PlayerBody.AddVelocity(WallMath.AirPush(PlayerBody.Velocity, want, amount,
                 38f * mul, (swinging ? 5f : 9f) * mul, dt));
         }
 
