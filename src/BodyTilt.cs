@@ -255,7 +255,7 @@ public static class BodyTilt
         if (legs.W > 0.01f)
         {
             // The legs fold about the avatar's own axes, turned by the lean.
-            var avatarT = ((Component)avatar).transform;
+            var avatarT = avatar.transform;
             var fwdL = tilt * avatarT.forward;
             var rightL = tilt * avatarT.right;
             // At a full glide the leg pose is kept at only 40%, so the dive's legs take over.
@@ -341,7 +341,7 @@ public static class BodyTilt
     static Saved Get(RigManager rm, Il2CppSLZ.VRMK.Avatar avatar)
     {
         // Keyed by the native object's address, one entry per avatar.
-        var key = ((Il2CppObjectBase)avatar).Pointer;
+        var key = avatar.Pointer;
         // A cached entry is used only while its hips still exist. Otherwise the bones are looked
         // up again.
         if (_saved.TryGetValue(key, out var found) && found.Bones[0] != null) return found;
