@@ -47,7 +47,7 @@ public static class DanglingWebs
 		if (view == null || !view.Alive) return;
 		// With lifetime off, the strand and its splat are destroyed at once instead of being kept.
 		if (Lifetime <= 0f) { view.Destroy(); if (splat != null) Object.Destroy(splat); return; }
-		view.Strand.Collide = (LineCast)Cast.Solid;
+		view.Strand.Collide = Cast.Solid;
 		view.Strand.PinEnd = false;
 		view.Strand.PinStart = fixedPts != null && fixedPts.Count > 0;
 		if (view.Strand.PinStart) view.Strand.StartPin = fixedPts[fixedPts.Count - 1];
@@ -72,7 +72,7 @@ public static class DanglingWebs
 	public static void AddOnWrist(WebLineView view, int handId)
 	{
 		if (view == null || !view.Alive) return;
-		view.Strand.Collide = (LineCast)Cast.Solid;
+		view.Strand.Collide = Cast.Solid;
 		view.Strand.PinStart = false;
 		_all.Add(new Dangle
 		{
@@ -300,7 +300,7 @@ public static class DanglingWebs
 		{
 			var piece = new WebLineView(Prefs.LineWidth, d.View.Skin);
 			Resample(strand, 0f, along, piece.Strand);
-			piece.Strand.Collide = (LineCast)Cast.Solid;
+			piece.Strand.Collide = Cast.Solid;
 			piece.Strand.PinStart = false;
 			piece.Strand.PinEnd = false;
 			// The new piece gets a full lifetime, and the Trim below may remove it straight away.
