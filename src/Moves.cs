@@ -177,10 +177,7 @@ namespace WebSlinger
             if (!wasArmed) return;
             if (l.TriggerHeld && r.TriggerHeld) return;    // waiting for release
 
-            float charge = _charge;
-            Vector3 mid = _mid;
-
-            Vector3 v = Slingshot.Launch(PlayerBody.Chest, mid, charge,
+            Vector3 v = Slingshot.Launch(PlayerBody.Chest, _mid, _charge,
                 Prefs.SlingPower.Value);
             l.Release(false);
             r.Release(false);
@@ -264,13 +261,13 @@ namespace WebSlinger
 
                     // other players' bodies are driven over the network, so a force on
                     // them does nothing — they take a hit instead
-                    byte a = Net.PlayerAt(rb, rb.worldCenterOfMass, out byte lpIdx, out Vector3 lpPos);
+                    byte player = Net.PlayerAt(rb, rb.worldCenterOfMass, out _, out _);
                     // A protected (safe) player returns SelfBody and is skipped. Other players are hit at 0.7
-                    // of the push, with index a − 1.
-                    if (a != Net.NoBody)
+                    // of the push, with index player − 1.
+                    if (player != Net.NoBody)
                     {
-                        if (a != Net.SelfBody && victims.Add(a))
-                            Net.HitPlayer((byte)(a - 1), dirN.normalized * Landing.Push(strength, d) * 0.7f, at);
+                        if (player != Net.SelfBody && victims.Add(player))
+                            Net.HitPlayer((byte)(player - 1), dirN.normalized * Landing.Push(strength, d) * 0.7f, at);
                         continue;
                     }
                     // Kinematic bodies are skipped and can't be pushed.
