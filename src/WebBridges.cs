@@ -62,7 +62,7 @@ namespace WebSlinger
             // get the same skew, fan and sway.
             var br = new Bridge { Owner = owner, Id = id, A = a, B = b, Seed = (id * 7919 + owner) % 1000 };
             br.Root = new GameObject("Web Bridge");
-            br.Sim = new BridgeSim(a, b, 2.5f, BoxThick, Prefs.Bounce.Value);
+            br.Sim = new BridgeSim(a, b, 2.5f, 0.22f, Prefs.Bounce.Value);
 
             Vector3 dir = (b - a) / d;
             Vector3 sideRef = Vector3.Cross(dir, Vector3.up);
@@ -280,10 +280,10 @@ namespace WebSlinger
             {
                 // Base angles spread from -1.3 to 1.3 rad. The jitter adds up to 0.15 rad either
                 // way.
-                float ang = (i / 6f - 0.5f) * 2.6f + ((float)rnd.NextDouble() - 0.5f) * HalfWidth;
-                float h = BoxThick + (float)rnd.NextDouble() * 0.25f;
+                float ang = (i / 6f - 0.5f) * 2.6f + ((float)rnd.NextDouble() - 0.5f) * 0.3f;
+                float h = 0.22f + (float)rnd.NextDouble() * 0.25f;
                 Vector3 d = (side * Mathf.Sin(ang) + a * (Mathf.Cos(ang) * 0.55f - 0.15f)) * h;
-                Vector3 root = end + d + inward * HalfWidth;
+                Vector3 root = end + d + inward * 0.3f;
                 // Starts 30 cm in along the span and casts back 0.7 m. A hit is lifted 4 mm off
                 // the surface; a miss uses half the offset from the end.
                 if (Cast.Ray(root, -inward, 0.7f, out RaycastHit hit, true))
