@@ -15,7 +15,7 @@ namespace WebSlinger
         public readonly Vector3[] P;           // particle positions (world)
         public readonly Vector3[] V;           // particle velocities
         private readonly Vector3[] _f;         // external forces on the particles
-        private readonly Vector3[] _accumArr;
+        private readonly Vector3[] _accum;
         public readonly Vector3 A, B;          // the two fixed endpoints (anchor world points)
         public readonly float Span;            // A→B distance
         public readonly float Rest;            // rest segment length (catenary with real sag)
@@ -35,24 +35,24 @@ namespace WebSlinger
             Span = Vector3.Distance(a, b);
             // About one particle every 0.5 m, clamped to 5..81. Example: a 10 m span gives 21.
             N = Mathf.Clamp(Mathf.CeilToInt(Span / 0.5f) + 1, 5, 81);
-            P = new Vector3[N]; V = new Vector3[N]; _f = new Vector3[N]; _accumArr = new Vector3[N];
+            P = new Vector3[N]; V = new Vector3[N]; _f = new Vector3[N]; _accum = new Vector3[N];
             PointMass = pointMass;
             int segs = N - 1;
             float sag = Catenary.BridgeSag(Span);
-            float parabolicDrop = 8f * sag * sag / (3f * Mathf.Max(Span, 0.1f));
+            float extraLength = 8f * sag * sag / (3f * Mathf.Max(Span, 0.1f));
             // The rest lengths add up to the arc length of the sagging curve, using the parabolic
             // estimate L ≈ S + 8d²/(3S), so the band hangs slack at its sag before any load.
-            Rest = (Span + parabolicDrop) / segs;
-            float above = sag + Mathf.Clamp(Span * 0.03f, 0.1f, 0.8f)
+            Rest = (Span + extraLength) / segs;
+            float loadedSag = sag + Mathf.Clamp(Span * 0.03f, 0.1f, 0.8f)
                               * Mathf.Clamp(bounciness, 0.1f, 4f);
             float half = Span * 0.5f;
-            // Extra length of a straight-sided V whose apex hangs `above` below the chord
+            // Extra length of a straight-sided V whose apex hangs `loadedSag` below the chord
             // midpoint, beyond the rest length. The 0.01 floor keeps K finite when the two are
             // almost equal.
-            float stretched = Mathf.Max(2f * Mathf.Sqrt(half * half + above * above) - (Span + parabolicDrop), 0.01f);
+            float stretched = Mathf.Max(2f * Mathf.Sqrt(half * half + loadedSag * loadedSag) - (Span + extraLength), 0.01f);
             // Tension in a V held at both ends with a point load at the middle: T = W / (2 sin θ),
-            // and with sin θ ≈ above / half this gives W·Span / (4·above).
-            float perSegmentLoad = PersonWeight * Span / (4f * above);
+            // and with sin θ ≈ loadedSag / half this gives W·Span / (4·loadedSag).
+            float perSegmentLoad = PersonWeight * Span / (4f * loadedSag);
             // Springs in series: the whole chain stretches by segs times one segment, so
             // per-segment stiffness is segs × load / total stretch, which makes the standard load
             // stretch the chain by exactly `stretched`.
@@ -91,7 +91,7 @@ namespace WebSlinger
         {
             float t = ClosestT(at, out _, out _);
             // Pass 1: total weight. Pass 2: deposit normalised shares.
-            float mass = 0f;
+            float total = 0f;
             // The first pass only sums the weights and the second divides by that sum, so the
             // deposited shares add up to exactly `force`. Weights under 0.01 (beyond about 3
             // radii) are skipped in both passes alike.
@@ -102,12 +102,12 @@ namespace WebSlinger
                     float s = ((float)i / (N - 1) - t) * Span;
                     float w = Mathf.Exp(-(s * s) / (2f * radius * radius));
                     if (w < 0.01f) continue;
-                    if (pass == 0) mass += w; else _f[i] += force * (w / mass);
+                    if (pass == 0) total += w; else _f[i] += force * (w / total);
                 }
             }
             // When no interior particle is within reach the sum stays zero, the second pass
             // deposits nothing, and the whole force goes to the hat split instead.
-            if (mass <= 0f) AddForce(at, force);
+            if (total <= 0f) AddForce(at, force);
         }
 
         /// <summary>
@@ -148,12 +148,11 @@ namespace WebSlinger
             // the stability limit. Example: dt 0.02 with a cap of 0.004 gives 5 substeps of 0.004.
             int subs = Mathf.Clamp(Mathf.CeilToInt(dt / MaxSubstepDt), 1, 64);
             float ds = dt / subs;
-            var accum = _accumArr;
             for (int s = 0; s < subs; s++)
             {
                 // external forces, then segment tension
                 for (int i = 1; i < N - 1; i++)
-                    accum[i] = _f[i] + gravity * PointMass;
+                    _accum[i] = _f[i] + gravity * PointMass;
                 for (int i = 0; i < N - 1; i++)
                 {
                     Vector3 d = P[i + 1] - P[i];
@@ -168,21 +167,21 @@ namespace WebSlinger
                     // shortening, so the total is floored at zero.
                     if (mag < 0f) mag = 0f; // no push on slack
                     Vector3 fi = u * mag;
-                    // Endpoints take no tension because they are pinned. accum[0] and accum[N-1]
+                    // Endpoints take no tension because they are pinned. _accum[0] and _accum[N-1]
                     // are never read.
-                    if (i > 0) accum[i] += fi;
-                    if (i + 1 < N - 1) accum[i + 1] -= fi;
+                    if (i > 0) _accum[i] += fi;
+                    if (i + 1 < N - 1) _accum[i + 1] -= fi;
                 }
                 // Linear drag factor per substep, floored at 0 so a large AirDamping × ds can't
                 // reverse the velocity.
-                float despin = Mathf.Clamp01(1f - AirDamping * ds);
+                float drag = Mathf.Clamp01(1f - AirDamping * ds);
                 for (int i = 1; i < N - 1; i++)
                 {
-                    V[i] = (V[i] + accum[i] * (ds / PointMass)) * despin;
+                    V[i] = (V[i] + _accum[i] * (ds / PointMass)) * drag;
                     if (_loadT >= 0f)
                     {
-                        float sigma = (i / (float)(N - 1) - _loadT) * Span;
-                        float influence = Mathf.Exp(-(sigma * sigma) / (2f * _loadRadius * _loadRadius));
+                        float offset = (i / (float)(N - 1) - _loadT) * Span;
+                        float influence = Mathf.Exp(-(offset * offset) / (2f * _loadRadius * _loadRadius));
                         if (influence > 0.01f)
                             V[i] += (_loadVel - V[i]) * Mathf.Min(1f, _loadRate * influence * ds);
                     }
