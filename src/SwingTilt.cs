@@ -9,7 +9,7 @@ namespace WebSlinger
     // ---------------------------------------------------------------------------
     public sealed class SwingTilt
     {
-        private static readonly Vector3 Physics_g = new Vector3(0f, -9.81f, 0f);
+        private static readonly Vector3 Gravity = new Vector3(0f, -9.81f, 0f);
         /// <summary>Largest tilt away from world up, degrees.</summary>
         public float MaxDegrees = 70f;
         /// <summary>Natural frequency of the follow spring.</summary>
@@ -28,7 +28,7 @@ namespace WebSlinger
             var toAnchor = (pivot - body).normalized;
             // Acceleration minus gravity is the felt force, which points along the rope during a
             // taut swing.
-            var gAccel = accel - Physics_g;
+            var gAccel = accel - Gravity;
             var gravUp = gAccel.sqrMagnitude > 1e-3f ? gAccel.normalized : toAnchor;
             var mix = toAnchor * 0.85f + gravUp * 0.15f;
             return mix.sqrMagnitude > 1e-6f ? mix.normalized : Vector3.up;
