@@ -79,10 +79,10 @@ namespace WebSlinger
                 const float w = 2f * Mathf.PI * 1.35f;
                 // The damping ratio is critical for unsettled air poses and 0.3 once settled or
                 // grounded, so settled legs overshoot and wobble.
-                float inertial = inAir ? Mathf.Lerp(1f, 0.3f, settle) : 0.3f;
-                Spring(ref Pitch[i], ref _vp[i], goalP, w, inertial, -a.z * 70f * (s == State.WallRun ? 0.3f : (inAir ? settle : 1f)), dt);
-                Spring(ref Roll[i], ref _vr[i], goalR, w, inertial + 0.05f, a.x * 40f * side * (s == State.WallRun ? 0.3f : (inAir ? settle : 1f)), dt);
-                Spring(ref Knee[i], ref _vk[i], goalK, w * 1.2f, inertial + 0.1f, Mathf.Abs(a.y) * 25f * (s == State.WallRun ? 0.3f : (inAir ? settle : 1f)), dt);
+                float zeta = inAir ? Mathf.Lerp(1f, 0.3f, settle) : 0.3f;
+                Spring(ref Pitch[i], ref _vp[i], goalP, w, zeta, -a.z * 70f * (s == State.WallRun ? 0.3f : (inAir ? settle : 1f)), dt);
+                Spring(ref Roll[i], ref _vr[i], goalR, w, zeta + 0.05f, a.x * 40f * side * (s == State.WallRun ? 0.3f : (inAir ? settle : 1f)), dt);
+                Spring(ref Knee[i], ref _vk[i], goalK, w * 1.2f, zeta + 0.1f, Mathf.Abs(a.y) * 25f * (s == State.WallRun ? 0.3f : (inAir ? settle : 1f)), dt);
 
                 // Only the angles are clamped, so velocity built up against a clamp remains.
                 Pitch[i] = Mathf.Clamp(Pitch[i], -60f, 85f);
