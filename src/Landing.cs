@@ -3,7 +3,7 @@ using UnityEngine;
 namespace WebSlinger
 {
     // ---------------------------------------------------------------------------
-    // LandingSlam — a fast descent into the ground produces a slam whose strength
+    // Landing — a fast descent into the ground produces a slam whose strength
     // grows with the landing speed and whose push fades with distance.
     // Pure — unit-tested.
     // ---------------------------------------------------------------------------
