@@ -22,7 +22,7 @@ public sealed class WebLineView
     /// Shared by all instances and refilled on every Fibre call.
     /// </summary>
     private static readonly List<Vector3> _fib = new List<Vector3>(64);
-    public readonly VerletStrand Strand = new VerletStrand(18);
+    public readonly VerletStrand Strand = new VerletStrand(StrandPoints);
     private readonly List<Vector3> _pts = new List<Vector3>(64);
     public float Fade = 1f;
     private readonly List<Vector3> _lpts = new List<Vector3>(160);
@@ -49,7 +49,7 @@ public sealed class WebLineView
     }
     public void Draw(List<Vector3> fixedPts)
     {
-        if (!(_main == null))
+        if (_main != null)
         {
             _pts.Clear();
             // Every fixed point except the last comes first, then every strand point. A single
@@ -70,7 +70,7 @@ public sealed class WebLineView
     }
     public void DrawPath(List<Vector3> path)
     {
-        if (!(_main == null))
+        if (_main != null)
         {
             _pts.Clear();
             _pts.AddRange(path);
@@ -100,7 +100,7 @@ public sealed class WebLineView
     {
         get
         {
-            if (!(_twist != null))
+            if (_twist == null)
             {
                 return Color.white;
             }
@@ -115,7 +115,7 @@ public sealed class WebLineView
         float w = _width * Mathf.Clamp01(Fade) * 1.8f;
         _main.startWidth = w * 0.75f;
         _main.endWidth = w;
-        float tw = 1f;
+        float bright = 1f;
         // Performance mode hides the fibres and loose strands and skips animation, leaving
         // brightness at 1.
         if (Prefs.PerfMode.Value)
@@ -131,10 +131,10 @@ public sealed class WebLineView
         }
         else
         {
-            tw = Animate(_style, _main, _twist, _wisp, _pts, w, _phase);
+            bright = Animate(_style, _main, _twist, _wisp, _pts, w, _phase);
         }
         // Glow strength is 0.04 + Glow × 0.6, so Glow 0.5 gives 0.34.
-        _lit.Apply(_main, _twist, _wisp, _pts, tw, 0.04f + _style.Glow * 0.6f);
+        _lit.Apply(_main, _twist, _wisp, _pts, bright, 0.04f + _style.Glow * 0.6f);
         if (_loose == null)
         {
             return;
@@ -165,9 +165,9 @@ public sealed class WebLineView
         if (st.Flicker > 0f)
         {
             float bright = 1f - st.Flicker * 0.35f * Mathf.PerlinNoise(t * 23f, phase);
-            float step2 = Mathf.Floor(t * 14f) * 1.7f;
-            Fibre(a, pts, w * 0.4f, 0.006f, 3.5f, phase + step2, 2.5f);
-            Fibre(b, pts, w * 0.3f, 0.009f, -4.5f, phase + step2 * 1.3f, 4f);
+            float flickerStep = Mathf.Floor(t * 14f) * 1.7f;
+            Fibre(a, pts, w * 0.4f, 0.006f, 3.5f, phase + flickerStep, 2.5f);
+            Fibre(b, pts, w * 0.3f, 0.009f, -4.5f, phase + flickerStep * 1.3f, 4f);
             return bright;
         }
         float e = 1f + d * 0.9f * Mathf.Sin(t * 5f + phase);
@@ -185,7 +185,7 @@ public sealed class WebLineView
     }
     public void SetWidths()
     {
-        if (!(_main == null))
+        if (_main != null)
         {
             float w = _width * Mathf.Clamp01(Fade) * 1.8f;
             _main.startWidth = w * 0.75f;
@@ -211,36 +211,36 @@ public sealed class WebLineView
     /// helix around it. A 3 m path gives 6 points. Within the last 1.2 m the radius grows toward
     /// radius × (1 + fray), reaching half the extra 0.6 m from the end.
     /// </summary>
-    public static void Fibre(LineRenderer lr, List<Vector3> _pts, float width, float radius, float turnsPerMeter, float phase, float fray)
+    public static void Fibre(LineRenderer lr, List<Vector3> pts, float width, float radius, float turnsPerMeter, float phase, float fray)
     {
         if (lr == null)
         {
             return;
         }
         float total = 0f;
-        for (int i = 1; i < _pts.Count; i++)
+        for (int i = 1; i < pts.Count; i++)
         {
-            total += Vector3.Distance(_pts[i - 1], _pts[i]);
+            total += Vector3.Distance(pts[i - 1], pts[i]);
         }
         int steps = Mathf.Clamp(Mathf.CeilToInt(total / 0.6f) + 1, 2, 60);
         _fib.Clear();
         int seg = 1;
-        float SegStart = 0f;
-        float SegLen = ((_pts.Count > 1) ? Vector3.Distance(_pts[0], _pts[1]) : 0f);
+        float segStart = 0f;
+        float segLen = ((pts.Count > 1) ? Vector3.Distance(pts[0], pts[1]) : 0f);
         for (int k = 0; k < steps; k++)
         {
-            float acc = total * (float)k / (float)(steps - 1);
+            float acc = total * k / (steps - 1);
             // acc only increases, so the segment walker moves forward in one pass.
-            while (seg < _pts.Count - 1 && acc > SegStart + SegLen)
+            while (seg < pts.Count - 1 && acc > segStart + segLen)
             {
-                SegStart += SegLen;
+                segStart += segLen;
                 seg++;
-                SegLen = Vector3.Distance(_pts[seg - 1], _pts[seg]);
+                segLen = Vector3.Distance(pts[seg - 1], pts[seg]);
             }
-            Vector3 A = _pts[Mathf.Max(seg - 1, 0)];
-            Vector3 B = _pts[Mathf.Min(seg, _pts.Count - 1)];
+            Vector3 A = pts[Mathf.Max(seg - 1, 0)];
+            Vector3 B = pts[Mathf.Min(seg, pts.Count - 1)];
             // Zero-length segments use their start point to avoid dividing by zero.
-            Vector3 sp = ((SegLen > 1E-05f) ? Vector3.Lerp(A, B, (acc - SegStart) / SegLen) : A);
+            Vector3 sp = ((segLen > 1E-05f) ? Vector3.Lerp(A, B, (acc - segStart) / segLen) : A);
             Vector3 tan = (((B - A).sqrMagnitude > 1E-08f) ? (B - A).normalized : Vector3.forward);
             // The side axis comes from crossing the tangent with up, or with right when the
             // tangent is nearly vertical.
