@@ -49,7 +49,7 @@ public static class Showcase
                 // The current level is not in Levels, so after 4 s the first entry is loaded
                 // (_levelIdx + 1 is 0).
                 _loadAt = Time.realtimeSinceStartup + 4f;
-                Core.Log.Msg($"Showcase: loading a level to photograph");
+                Core.Log.Msg("Showcase: loading a level to photograph");
                 return;
             }
             _levelIdx = i;
@@ -169,10 +169,10 @@ public static class Showcase
             }
 
         // 2. a strand pinned only at the wall, its lower end hanging free
-        if (Cast.Ray(_w + Vector3.up * 3.2f + _side * 2.2f + _n * 0.5f, -_n, 1.5f, out var buddy, true))
+        if (Cast.Ray(_w + Vector3.up * 3.2f + _side * 2.2f + _n * 0.5f, -_n, 1.5f, out var pin, true))
         {
-            _objs.Add(WebLook.PlaceSplat(buddy.point, buddy.normal, null, 0.3f, 0));
-            AddLine(buddy.point, buddy.point + _n * 0.4f - Vector3.up * 2.6f, 0, true);
+            _objs.Add(WebLook.PlaceSplat(pin.point, pin.normal, null, 0.3f, 0));
+            AddLine(pin.point, pin.point + _n * 0.4f - Vector3.up * 2.6f, 0, true);
         }
 
         // 3. hanging web — pinned at both ends, so it sags instead of stretching
