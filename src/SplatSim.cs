@@ -16,7 +16,7 @@ public sealed class SplatSim
     /// </summary>
     const int Steps = 8;
     readonly float R;
-    readonly float _cr;
+    readonly float _ringR;
     readonly bool _small;
     readonly LineCast _surf;
 
@@ -46,7 +46,7 @@ public sealed class SplatSim
         var down = gravityLocal.sqrMagnitude > 1e-6f ? gravityLocal.normalized : new Vector3(0, -1, 0);
         var rnd = new System.Random(seed);
         float Rand() => (float)rnd.NextDouble();
-        _cr = R * 0.0075f;
+        _ringR = R * 0.0075f;
         // Small splats get fewer spokes, forks, rings and tube sides: 6 to 7 spokes instead of 8
         // to 11.
         _small = radius < 0.25f;
@@ -68,7 +68,7 @@ public sealed class SplatSim
             if (got < Steps + 1)
             {
                 //The surface ran out: the rest of the spoke hangs, turning from its last direction toward gravity.
-                float rest = sp.Len * (Steps + 1 - got) / (float)Steps;
+                float rest = sp.Len * (Steps + 1 - got) / Steps;
                 var hang = new Vector3[6];
                 var pos = Centre(sp, got - 1);
                 hang[0] = pos;
@@ -300,8 +300,8 @@ public sealed class SplatSim
         foreach (var ring in _rings)
         {
             _h.Clear();
-            for (int i = 0; i < ring.Length; i++) _h.Add(_cr);
-            g.Tube(ring, ring.Length, _ => _cr, _small ? 3 : 4, null, _h);
+            for (int i = 0; i < ring.Length; i++) _h.Add(_ringR);
+            g.Tube(ring, ring.Length, _ => _ringR, _small ? 3 : 4, null, _h);
         }
         g.Finish();
     }
