@@ -53,13 +53,13 @@ public static class EnemyAim
 
             // The way in is clear. The way in has to be the way out: if the first thing in the
             // line is not this body, it is somebody standing in the way, and they eat the hit.
-            Rigidbody go = hit.collider != null ? hit.collider.attachedRigidbody : null;
-            if (go == null) return false;
-            if (go == best) return true;
+            Rigidbody hitBody = hit.collider != null ? hit.collider.attachedRigidbody : null;
+            if (hitBody == null) return false;
+            if (hitBody == best) return true;
             // A hit on another rigidbody under the same root counts as this enemy.
-            if (who.Root != null && go.transform.IsChildOf(who.Root)) return true;
+            if (who.Root != null && hitBody.transform.IsChildOf(who.Root)) return true;
             // Or the same enemy by parts the walk did not tag.
-            var owner = Moves.EnemyRoot(go);
+            var owner = Moves.EnemyRoot(hitBody);
             return owner != null && owner == Moves.EnemyRoot(best);
         }
         catch (System.Exception e) { if (_errors++ < 3) Core.Log.Warning("Enemy aim: " + e.Message); return false; }
