@@ -71,13 +71,13 @@ namespace WebSlinger
             if (_cursors.Count == 0) return;
             var lc = Player.LeftController;
             var rc = Player.RightController;
-            foreach (var lr in _cursors)
+            foreach (var cursor in _cursors)
             {
-                if (lr == null || !lr.isActiveAndEnabled) continue;
+                if (cursor == null || !cursor.isActiveAndEnabled) continue;
                 // any of the three activity flags counts as the cursor being in use.
-                if (!lr.m_isActive && !lr.m_IsActiveThisFrame && !lr.isOnPlane) continue;
-                if (lr.cursorHidden) continue;
-                var ac = lr.activeController;
+                if (!cursor.m_isActive && !cursor.m_IsActiveThisFrame && !cursor.isOnPlane) continue;
+                if (cursor.cursorHidden) continue;
+                var ac = cursor.activeController;
                 // null = a cursor without a source controller: no hand can be
                 // singled out, so both stand down while one shows.
                 if (ac == null) { _uiHand[0] = _uiHand[1] = true; continue; }
@@ -122,9 +122,8 @@ namespace WebSlinger
                     if (grip > 0.35f) return true;
                     // your own body counts on approach: reaching INTO your torso is
                     // always picking at yourself, which must never assert a strand.
-                    Vector3 chest = PlayerBody.Chest;
                     // a squared distance of 0.25 means within 0.5 m of the chest.
-                    if ((h.transform.position - chest).sqrMagnitude < 0.25f) return true;
+                    if ((h.transform.position - PlayerBody.Chest).sqrMagnitude < 0.25f) return true;
                 }
                 if (h.farHoveringReciever != null && grip > 0.25f) return true;
             }
