@@ -67,7 +67,7 @@ public static class PlayerBody
             if (c == null) continue;
             _selfCols.Add(c.Pointer);
             // Only solid colliders add their layer, since every cast here ignores triggers.
-            if (!c.isTrigger) _selfLayers |= 1 << ((Component)c).gameObject.layer;
+            if (!c.isTrigger) _selfLayers |= 1 << c.gameObject.layer;
         }
         // Below 20 kg of non-kinematic mass, the default of 80 kg is used instead.
         if (Mass < 20f) Mass = 80f;
