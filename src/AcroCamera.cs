@@ -90,8 +90,7 @@ public static class AcroCamera
 
         _root = root;
 
-        var go = new GameObject("WebSlinger Acrobatics View");
-        _pivot = go.transform;
+        _pivot = new GameObject("WebSlinger Acrobatics View").transform;
         _pivot.SetParent(root, false);
         _pivot.localPosition = Vector3.zero;
         _pivot.localRotation = Quaternion.identity;
