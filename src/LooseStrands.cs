@@ -26,7 +26,7 @@ public static class LooseStrands
         // A fresh generator from the same seed on every call keeps the strand layout fixed from
         // frame to frame, so only time animates it.
         var rng = new System.Random(seed);
-        float eaten = 0;
+        float prevDist = 0;
         for (int k = 0; k < n; k++)
         {
             //Spread along the line with some jitter, then warped along its length.
@@ -49,12 +49,12 @@ public static class LooseStrands
             var drift = tan * (((float)rng.NextDouble() - 0.5f) * 0.8f);
 
             //Follow the line from the previous attach point up to this one, then go out along the strand.
-            float eatenLen = 0; for (int i = 1; i < line.Count - 1; i++) { eatenLen += Vector3.Distance(line[i-1], line[i]); if (eatenLen > eaten && eatenLen < dist) into.Add(line[i]); }
-            eaten = dist;
+            float pointDist = 0; for (int i = 1; i < line.Count - 1; i++) { pointDist += Vector3.Distance(line[i-1], line[i]); if (pointDist > prevDist && pointDist < dist) into.Add(line[i]); }
+            prevDist = dist;
             into.Add(attach);
             // Index of the first outward point. The return trip below copies these points back in
             // reverse, leaving out the tip.
-            int brk = into.Count;
+            int firstOut = into.Count;
             for (int i = 1; i <= PointsOut; i++)
             {
                 float fr = (float)i / PointsOut;
@@ -64,7 +64,7 @@ public static class LooseStrands
                 into.Add(pt);
             }
             //Back along the same strand to the attach point, so the line can carry on.
-            for (int i = PointsOut - 1; i >= 1; i--) into.Add(into[brk + i - 1]);
+            for (int i = PointsOut - 1; i >= 1; i--) into.Add(into[firstOut + i - 1]);
             into.Add(attach);
         }
     }
