@@ -92,8 +92,7 @@ public static class Cast
         return true;
     }
 
-    // Direct ray first; otherwise rings of near-misses. Range parameterized so the
-    // Web Shooter can shoot the sky while the spider keeps a tight sticky reach.
+    // Direct ray first; otherwise rings of near-misses, each out to `range`.
     public static bool Aim(Vector3 from, Vector3 dir, float range, float assistDegrees,
                            out RaycastHit hit)
     {
