@@ -1,8 +1,9 @@
+// Shooting a web and swinging on it.
 using Xunit;
 
 namespace WebSlinger.Tests;
 
-public class J10_Tests
+public class SwingTests
 {
     [Fact]
     public void J10_ShootAWebAndSwing()
