@@ -1,4 +1,4 @@
-// Sounds (issue 4, J48): volume from the Sound page, the user's own WAVs, and the WAV reader's error path.
+// Sounds (J48): volume from the Sound page, the user's own WAVs, and the WAV reader's error path.
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;

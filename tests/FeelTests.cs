@@ -1,4 +1,4 @@
-// Body, feel and controller jobs (issue 7, part B): J39-J47, J57, each run from its host/scripts file.
+// Body, feel and controller jobs: J39-J47, J57, each run from its host/scripts file.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Multiplayer jobs (issue 9): two host/ processes joined through the LabFusion stand-in.
+// Multiplayer jobs: two host/ processes joined through the LabFusion stand-in.
 using System.Text.RegularExpressions;
 using LabFusion.Network.Serialization;
 using UnityEngine;

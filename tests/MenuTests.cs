@@ -1,4 +1,4 @@
-// BoneMenu jobs (issue 8): host/scripts/menu-*.txt go through the mod's menu as a player would.
+// BoneMenu jobs: host/scripts/menu-*.txt go through the mod's menu as a player would.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Movement, bridge and strike jobs (issue 7, part A): J22, J30-J33, J36-J38, each run from its host/scripts file.
+// Movement, bridge and strike jobs: J22, J30-J33, J36-J38, each run from its host/scripts file.
 using System.Linq;
 using Xunit;
 using static WebSlinger.Tests.HostRun;

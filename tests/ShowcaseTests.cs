@@ -1,4 +1,4 @@
-// Showcase (issue 10): with the showcase.txt flag the mod photographs a set of webs before the wall into PNGs.
+// Showcase: with the showcase.txt flag the mod photographs a set of webs before the wall into PNGs.
 using System;
 using System.Buffers.Binary;
 using System.IO;

@@ -1,4 +1,4 @@
-// Start of the mod (issue 2): the preferences file with its one-time migration, and the other-web-mod warning.
+// Start of the mod: the preferences file with its one-time migration, and the other-web-mod warning.
 using System.Text.RegularExpressions;
 using Xunit;
 

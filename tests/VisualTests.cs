@@ -1,4 +1,4 @@
-// How the webs look (issue 5): skins, both looks, lighting, performance mode, and the splat mesh.
+// How the webs look: skins, both looks, lighting, performance mode, and the splat mesh.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Aiming and the gates on shooting (issue 6, part B): J20, J21, J23-J28, each run from its host/scripts file.
+// Aiming and the gates on shooting: J20, J21, J23-J28, each run from its host/scripts file.
 using System;
 using Xunit;
 using static WebSlinger.Tests.HostRun;

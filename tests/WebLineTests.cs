@@ -1,4 +1,4 @@
-// Lifecycle and trigger-web jobs (issue 6, part A): J02, J05, J08, J11-J19, each run from its host/scripts file.
+// Lifecycle and trigger-web jobs: J02, J05, J08, J11-J19, each run from its host/scripts file.
 using System.Globalization;
 using System.IO;
 using System.Linq;

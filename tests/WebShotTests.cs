@@ -1,4 +1,4 @@
-// Web balls, ties and ripping (issue 3): J29, J34, J35, each run from its host/scripts file.
+// Web balls, ties and ripping: J29, J34, J35, each run from its host/scripts file.
 using Xunit;
 using static WebSlinger.Tests.HostRun;
 
