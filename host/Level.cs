@@ -23,8 +23,7 @@ public static class Level
         Box("Pillar", new Vector3(8, 7.5f, 14), new Vector3(1, 15, 1));
 
         Prop = Body("Prop", new Vector3(2, 0.25f, 3), 5f);
-        var pc = Prop.gameObject.AddComponent<BoxCollider>();
-        pc.size = new Vector3(0.5f, 0.5f, 0.5f);
+        Prop.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
         Entity(Prop);
 
         Enemy = Body("Enemy", new Vector3(-2.5f, 0.9f, 3.5f), 60f);

@@ -36,8 +36,7 @@ public static class Program
         Time.fixedDeltaTime = Time.deltaTime = Time.unscaledDeltaTime = Dt;
         Level.Build();
         Player = Rig.Build("Player", Vector3.zero);
-        var cam = Player.Head.gameObject.AddComponent<Camera>();
-        Camera.main = cam;
+        Camera.main = Player.Head.gameObject.AddComponent<Camera>();
         BoneLib.Player.RigManager = Player.Manager;
         BoneLib.Player.PhysicsRig = Player.Phys;
         BoneLib.Player.Avatar = Player.Avatar;
