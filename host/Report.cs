@@ -26,7 +26,7 @@ public static class Report
         var r = Program.Player;
         var sb = new StringBuilder();
         sb.AppendLine($"-- t={Time.time:0.00}");
-        bool grounded = Physics.Raycast(r.Feet + Vector3.up * 0.25f, Vector3.down, out _, 0.45f, ~(1 << 8), QueryTriggerInteraction.Ignore);
+        bool grounded = Physics.Raycast(r.Feet + Vector3.up * 0.25f, Vector3.down, out _, 0.45f, ~(1 << Rig.Layer), QueryTriggerInteraction.Ignore);
         sb.AppendLine($"player pos {V(r.Feet)} vel {V(r.Pelvis.velocity)} grounded {grounded}");
         foreach (var (n, w, h) in new[] { ("left", Core.Left, r.LeftH), ("right", Core.Right, r.RightH) })
         {

@@ -9,7 +9,7 @@ namespace HostApp;
 public sealed class Rig
 {
     public const float PelvisHeight = 0.95f, HeadHeight = 1.65f, FootRadius = 0.15f, WalkSpeed = 3f;
-    const int Layer = 8;   // the player's own layer, kept apart from the level's 0
+    public const int Layer = 8;   // the player's own layer, kept apart from the level's 0
 
     public RigManager Manager;
     public PhysicsRig Phys;
