@@ -60,7 +60,7 @@ public static class Report
         var hips = anim.GetBoneTransform(HumanBodyBones.Hips);
         float Bend(HumanBodyBones b) => Quaternion.Angle(hips.rotation, anim.GetBoneTransform(b).rotation);
         sb.AppendLine($"body lean {Quaternion.Angle(r.Avatar.transform.rotation, hips.rotation):0.0} legs {Bend(HumanBodyBones.LeftUpperLeg):0.0} {Bend(HumanBodyBones.RightUpperLeg):0.0} view {Quaternion.Angle(r.Head.rotation, r.Head.localRotation):0.0} eye {V(r.Head.position)}");
-        sb.AppendLine($"fingers left {F(r.Art.LeftAnimatorHand)} right {F(r.Art.RightAnimatorHand)}");
+        sb.AppendLine($"fingers left {Fingers(r.Art.LeftAnimatorHand)} right {Fingers(r.Art.RightAnimatorHand)}");
         if (Level.Menu.popUpMenu.m_IsActivated) sb.AppendLine("game menu open");
         foreach (var s in AudioSource.Played) sb.AppendLine(s);
         foreach (var s in AudioSource.Loops()) sb.AppendLine(s);
@@ -71,5 +71,5 @@ public static class Report
         Console.Write(sb.ToString());
     }
 
-    static string F(HandPoseAnimator a) => string.Join(" ", a.Fingers.Select(f => f.ToString("0.00")));
+    static string Fingers(HandPoseAnimator a) => string.Join(" ", a.Fingers.Select(f => f.ToString("0.00")));
 }
