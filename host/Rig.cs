@@ -43,17 +43,17 @@ public sealed class Rig
         cap.center = new Vector3(0, -0.35f, 0); cap.radius = 0.2f; cap.height = 1.2f; cap.direction = 1;
         cap.gameObject.layer = Layer;
         int i = 0;
-        Rigidbody F(string n, float y, float mass)
+        Rigidbody Follower(string n, float y, float mass)
         {
             var b = Body(n, pgo.transform, at + Vector3.up * (PelvisHeight + y), mass);
             r._followers[i++] = (b, Vector3.up * y);
             return b;
         }
-        torso.rbSpine = F("Spine", 0.2f, 10f);
-        torso.rbChest = F("Chest", 0.4f, 15f);
-        torso.rbHead = F("Head", 0.7f, 5f);
-        phys.rbKnee = F("Knee", -0.45f, 6f);
-        phys.rbFeet = F("Feet", FootRadius - PelvisHeight, 8f);
+        torso.rbSpine = Follower("Spine", 0.2f, 10f);
+        torso.rbChest = Follower("Chest", 0.4f, 15f);
+        torso.rbHead = Follower("Head", 0.7f, 5f);
+        phys.rbKnee = Follower("Knee", -0.45f, 6f);
+        phys.rbFeet = Follower("Feet", FootRadius - PelvisHeight, 8f);
 
         var cgo = Child("Controller Rig", root.transform);
         var cr = r.Controllers = cgo.AddComponent<OpenControllerRig>();
