@@ -228,7 +228,7 @@ namespace UnityEngine
                 if (ang > 1e-7f)
                 {
                     Vector3 c0 = rb.worldCenterOfMass;
-                    rb.rotation = Quaternion.AngleAxis(ang * 57.29578f, w) * rb.rotation;
+                    rb.rotation = Quaternion.AngleAxis(ang * Mathf.Rad2Deg, w) * rb.rotation;
                     rb.position += c0 - rb.worldCenterOfMass;
                 }
                 rb.shift = Vector3.zero;
