@@ -19,7 +19,7 @@ namespace LabFusion.Entities
     }
     public partial class FusionComponentCache<TSource, TComponent> where TSource : class
     {
-        readonly Dictionary<TSource, TComponent> _map = new((IEqualityComparer<TSource>)ReferenceEqualityComparer.Instance);
+        readonly Dictionary<TSource, TComponent> _map = new(ReferenceEqualityComparer.Instance);
         public void Add(TSource source, TComponent component) => _map[source] = component;
         public bool TryGet(TSource source, ref TComponent component)
             => source != null && _map.TryGetValue(source, out component);
