@@ -708,7 +708,7 @@ namespace WebSlinger
                         stuck.PlayerBone, stuck.PlayerLocal,
                         worldAt, other.AnchorNormal,
                         Mathf.Max(Prefs.TetherLife.Value * 2f, 30f),
-                        kind: WebEventData.LayerFired);
+                        kind: WebEventData.LayerTie);
                     // Hand splats are not in the protocol, so they clean up.
                     var hs = stuck.TakeSplat();
                     var hs2 = other.TakeSplat();
