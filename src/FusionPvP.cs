@@ -75,7 +75,7 @@ public class WebStateData : LabFusion.Network.Serialization.INetSerializable
 public class WebEventData : LabFusion.Network.Serialization.INetSerializable
 {
     public const byte Shot = 1;
-    public const byte ImpactShot = 2;     // shot that stuck somewhere
+    public const byte ImpactShot = 2;     // the big impact web ball
     public const byte Bridge = 3;
     public const byte ClearBridges = 4;
     public const byte Tie = 5;
