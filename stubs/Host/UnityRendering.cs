@@ -1,6 +1,7 @@
 // Stand-in for Unity rendering: line renderers, meshes, materials, shaders, textures, cameras, lights.
 // Nothing is drawn; each object keeps what the mod sets so host/ can report it.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -67,13 +68,12 @@ namespace UnityEngine
         static void Chunk(Stream s, string type, byte[] data)
         {
             var b = new byte[data.Length + 12];
-            Be(b, 0, (uint)data.Length);
+            BinaryPrimitives.WriteUInt32BigEndian(b.AsSpan(0), (uint)data.Length);
             for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
             data.CopyTo(b, 8);
-            Be(b, 8 + data.Length, Crc(b, 4, data.Length + 4));
+            BinaryPrimitives.WriteUInt32BigEndian(b.AsSpan(8 + data.Length), Crc(b, 4, data.Length + 4));
             s.Write(b, 0, b.Length);
         }
-        static void Be(byte[] b, int at, uint v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
 
         // 8-bit RGB or RGBA, filter 0 on every row. Unity's row 0 is the bottom row, PNG's is the top.
         internal static byte[] Png(int w, int h, Color32[] px, bool alpha)
@@ -96,7 +96,7 @@ namespace UnityEngine
             var ms = new MemoryStream();
             ms.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
             var hdr = new byte[13];
-            Be(hdr, 0, (uint)w); Be(hdr, 4, (uint)h);
+            BinaryPrimitives.WriteUInt32BigEndian(hdr.AsSpan(0), (uint)w); BinaryPrimitives.WriteUInt32BigEndian(hdr.AsSpan(4), (uint)h);
             hdr[8] = 8; hdr[9] = (byte)(alpha ? 6 : 2);
             Chunk(ms, "IHDR", hdr);
             Chunk(ms, "IDAT", z.ToArray());
