@@ -99,7 +99,7 @@ public sealed class WebHand
         Left = left;
     }
 
-    // ── Facts read from outside (sync, effects, guns, weaver) ──
+    // ── Facts read from outside (sync, moves, hand poses, ties) ──
     public Mode State { get; private set; }
     public float Stretch { get; private set; }
     public bool TriggerHeld => _trigger;        // raw hold — combos need value, not the edge
