@@ -36,11 +36,11 @@ public sealed class VerletStrand
     /// </summary>
     public void Wobble(Vector3 dir, float amount, int seed)
     {
-        uint watch = (uint)(seed * unchecked((int)0x9e3779b1) + 1);
+        uint state = (uint)(seed * unchecked((int)0x9e3779b1) + 1);
         for (int i = 1; i < Count - 1; i++)
         {
-            watch ^= watch << 13; watch ^= watch >> 17; watch ^= watch << 5;
-            float r = (watch & 0xffff) / 65535f * 2f - 1f;   // 0..1 -> -1..1
+            state ^= state << 13; state ^= state >> 17; state ^= state << 5;
+            float r = (state & 0xffff) / 65535f * 2f - 1f;   // 0..1 -> -1..1
             float env = Mathf.Sin((float)i / (Count - 1) * Mathf.PI);
             // Velocity is P - Prev, so this sets it to between 0.2 and 1.0 of amount, times a sine
             // that is zero at the ends and 1 mid-strand.
@@ -103,11 +103,11 @@ public sealed class VerletStrand
                 // Swept from where the point was before integrating to where the passes left it.
                 if (!Collide(old[i], P[i], out var hp, out var n)) continue;
                 var move = P[i] - old[i];
-                var inward = move - n * Vector3.Dot(move, n);
+                var along = move - n * Vector3.Dot(move, n);
                 P[i] = hp + n * Rest;
                 // The next velocity becomes 0.35 of this step's motion along the surface, and
                 // motion into the surface is dropped.
-                Prev[i] = P[i] - inward * 0.35f;
+                Prev[i] = P[i] - along * 0.35f;
             }
 
         //Re-pin the ends with no velocity.
