@@ -100,7 +100,7 @@ public sealed class WebRope
             if (!cast(p, prevHand, out _, out _))
             {
                 // Twelve halvings narrow the crossing down to 1/4096 of the hand's move this step.
-                for (int it = 0; it < MaxWraps; it++)
+                for (int it = 0; it < 12; it++)
                 {
                     Vector3 m = (pv + curH) * 0.5f;
                     if (cast(p, m, out var th, out var tn)) { curH = m; clH = th; clN = tn; }
@@ -113,23 +113,22 @@ public sealed class WebRope
             var normal = clN;
             if (cast(curH, p, out var ih, out var inn))
             {
-                var tell = ih - clH;
+                var gap = ih - clH;
                 // Both normals are unit length, so at a right-angle corner their sum is about 1.41
                 // long and the wrap sits about 0.07 off. Only hits within 1 of each other count as
                 // a corner.
-                if (tell.sqrMagnitude < 1f && 0.9f > Vector3.Dot(inn, clN)) normal += inn;
+                if (gap.sqrMagnitude < 1f && 0.9f > Vector3.Dot(inn, clN)) normal += inn;
             }
 
             var tuck = clH + normal * WrapOffset;
 
             //Never wrap on a point too close to the pivot.
-            var stay = tuck - p;
-            // 0.0625 is 0.25 squared, the same spacing as MinWrapSpacing.
-            if (stay.sqrMagnitude < 0.0625f) break;
+            var fromPivot = tuck - p;
+            if (fromPivot.sqrMagnitude < MinWrapSpacing * MinWrapSpacing) break;
 
             //Nor on one too close to the hand.
-            var seam = hand - tuck;
-            if (seam.sqrMagnitude < 0.0625f) break;
+            var toHand = hand - tuck;
+            if (toHand.sqrMagnitude < MinWrapSpacing * MinWrapSpacing) break;
 
             Vector3 side = Vector3.Cross(tuck - p, hand - pv);
             if (side.sqrMagnitude < 1e-8f) side = Vector3.Cross(tuck - p, hand - tuck);
