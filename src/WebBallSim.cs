@@ -51,7 +51,7 @@ namespace WebSlinger
             _spinRate = (300 + (float)r.NextDouble() * 400) * (r.NextDouble() < .5 ? -1 : 1);
             P.Clear(); _off.Clear(); _offVel.Clear();
             var rot = Quaternion.AngleAxis(_spin, _axis);
-            Vector3 g = vel * (1f / 90);
+            Vector3 step = vel * (1f / 90);
             Vector3 back = vel.sqrMagnitude > 1e-4f ? -vel.normalized : Vector3.down;
             foreach (var u in Unit)
             {
@@ -68,7 +68,6 @@ namespace WebSlinger
             _lastVel = vel;
             // Tails start trailing behind the flight direction and already moving with
             // the ball: their previous positions sit one 1/90 s step behind.
-            Vector3 e = vel.sqrMagnitude > 1e-4f ? -vel.normalized : Vector3.down;
             for (int n = 0; n < Tails.Length; n++)
             {
                 // Roots are spread evenly over the wad points plus a random 0 to 13 index, wrapped
@@ -77,9 +76,9 @@ namespace WebSlinger
                 float len = radius * (2.4f + (float)r.NextDouble() * 2f);
                 var st = new VerletStrand(TailPoints) { PinStart = true, PinEnd = false };
                 Vector3 root = P[_root[n]];
-                st.Init(root, root + e * len, len);
+                st.Init(root, root + back * len, len);
                 for (int i = 0; i < st.Count; i++)
-                    st.Prev[i] = st.P[i] - g;
+                    st.Prev[i] = st.P[i] - step;
                 Tails[n] = st;
             }
         }
