@@ -87,7 +87,7 @@ namespace WebSlinger
         /// </summary>
         public static Vector3 ClimbThrow(Vector3 v, float power)
         {
-            float wUp = Mathf.Min(v.y, 0);
+            float vDown = Mathf.Min(v.y, 0);
             Vector3 h = new Vector3(v.x, Mathf.Max(v.y, 0), v.z);
             float m = h.magnitude;
             // Only speed above 1.2 is scaled: m 5, power 2 gives 1.2 + 3.8 * 2 = 8.8.
@@ -95,7 +95,7 @@ namespace WebSlinger
             Vector3 dir = h / m;
             // The tilt applies only when v.y > 0, since h.y is never negative.
             if (dir.y > 0) dir = (dir + Vector3.up * .15f).normalized;
-            return dir * Mathf.Min(1.2f + (m - 1.2f) * power, 18f) + Vector3.up * wUp;
+            return dir * Mathf.Min(1.2f + (m - 1.2f) * power, 18f) + Vector3.up * vDown;
         }
     }
 }
