@@ -30,7 +30,7 @@ public sealed class WebStreamView
 		_width = width * _style.Width;
 		_main = WebLook.NewLine("Web Stream", width, true, Skin);
 		_fibre = WebLook.NewLine("Web Stream Fibre", width * 0.35f, true, Skin);
-		S.Collide = (LineCast)Cast.Solid;
+		S.Collide = Cast.Solid;
 	}
 
 	public bool Alive => _main != null;
@@ -49,11 +49,11 @@ public sealed class WebStreamView
 		float w = _width * Mathf.Clamp01(Fade) * 1.8f;
 		_main.startWidth = w * 0.6f;
 		_main.endWidth = w;
-		float phase = 1f;
-		// In performance mode the fibre is hidden and phase stays 1.
+		float brightness = 1f;
+		// In performance mode the fibre is hidden and brightness stays 1.
 		if (Prefs.PerfMode.Value) { if (_fibre != null) _fibre.positionCount = 0; }
-		else phase = WebLineView.Animate(_style, _main, _fibre, null, _pts, w, 0.5f);
-		_lit.Apply(_main, _fibre, null, _pts, phase, 0.04f + _style.Glow * 0.6f);
+		else brightness = WebLineView.Animate(_style, _main, _fibre, null, _pts, w, 0.5f);
+		_lit.Apply(_main, _fibre, null, _pts, brightness, 0.04f + _style.Glow * 0.6f);
 	}
 
 	/// <summary>Re-apply widths without solving again (used as a strand fades out).</summary>
