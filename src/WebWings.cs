@@ -11,7 +11,7 @@ namespace WebSlinger;
 public static class WebWings
 {
     /// <summary>How long the wing pose has been held, capped.</summary>
-    static float _on;
+    static float _held;
 
     public static bool Gliding { get; private set; }
 
@@ -22,7 +22,7 @@ public static class WebWings
 
         if (!Prefs.Wings.Value || anyWeb || PlayerBody.Ragdolled)
         {
-            _on = 0f;
+            _held = 0f;
             return;
         }
 
@@ -38,9 +38,9 @@ public static class WebWings
 
         // The hold builds at real time up to 0.3 s and drains twice as fast. 0.12 s of pose starts
         // the glide, and a full hold survives 0.09 s of letting go: (0.3 − 0.12) / 2.
-        _on = posed ? Mathf.Min(_on + dt, 0.3f)
-                    : Mathf.Max(_on - dt * 2f, 0f);
-        if (_on < 0.12f || PlayerBody.Grounded) return;
+        _held = posed ? Mathf.Min(_held + dt, 0.3f)
+                      : Mathf.Max(_held - dt * 2f, 0f);
+        if (_held < 0.12f || PlayerBody.Grounded) return;
 
         Gliding = true;
 
