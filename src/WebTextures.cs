@@ -25,9 +25,9 @@ public static class WebTextures
         WebSkinStyle s = WebSkins.Get(skin);
         // One generator per texture draws its layout before the pixels.
         System.Random rnd = new System.Random(kind.Length * 7919 + skin * 104729 + seed);
-        for (int i = 0; i < _a.Length; i++)
+        for (int i = 0; i < _layout.Length; i++)
         {
-            _a[i] = (float)rnd.NextDouble();
+            _layout[i] = (float)rnd.NextDouble();
         }
         Color32[] cols = new Color32[w * h];
         for (int y = 0; y < h; y++)
@@ -57,7 +57,7 @@ public static class WebTextures
         return ((n ^ (n >> 16)) & 0xFFFF) / 65535f;
     }
     // Layout of the texture being built, drawn by Get.
-    private static readonly float[] _a = new float[64];
+    private static readonly float[] _layout = new float[64];
     /// <summary>
     /// Old look: a soft body with a bright core, lengthwise fibres, a shine band and wisps that
     /// wander across it (count from Wisps).
@@ -74,7 +74,7 @@ public static class WebTextures
         c = Color.Lerp(c, C(s.Shine, Mathf.Max(c.a, sh)), sh * 0.6f);
         for (int k = 0; k < n; k++)
         {
-            float wv = (0.55f + 0.4f * _a[k * 3]) * Mathf.Sin(u * Tau * (1 + (int)(_a[k * 3 + 1] * 3f)) + _a[k * 3 + 2] * Tau);
+            float wv = (0.55f + 0.4f * _layout[k * 3]) * Mathf.Sin(u * Tau * (1 + (int)(_layout[k * 3 + 1] * 3f)) + _layout[k * 3 + 2] * Tau);
             float d = Mathf.Abs(v - wv) / 0.07f;
             if (d < 1f)
             {
@@ -102,7 +102,7 @@ public static class WebTextures
         c.a = Mathf.Clamp01(Mathf.Lerp(s.BodyAlpha, 1f, round) * Mathf.Clamp01((1f - Mathf.Abs(v)) / 0.15f));
         for (int k = 0; k < n; k++)
         {
-            float wv = Mathf.Sin(u * Tau * 2f + _a[k] * Tau) * (0.85f + 0.1f * _a[k + 8]);
+            float wv = Mathf.Sin(u * Tau * 2f + _layout[k] * Tau) * (0.85f + 0.1f * _layout[k + 8]);
             float d = Mathf.Abs(v - wv) / 0.05f;
             if (d < 1f)
             {
@@ -129,17 +129,17 @@ public static class WebTextures
     /// </summary>
     private static Color SplatPx(WebSkinStyle s, float u, float v)
     {
-        int n = 7 + (int)(_a[62] * 5f);
+        int n = 7 + (int)(_layout[62] * 5f);
         float x = u * 2f - 1f, y = v;
         float r = Mathf.Sqrt(x * x + y * y);
         float th = (float)Math.Atan2(y, x) / Tau + 0.5f;
-        float phase = _a[63];
+        float phase = _layout[63];
         float line = 0f;
         float step = 1f / n;
         for (int k = 0; k < n; k++)
         {
-            float len = 0.7f + 0.28f * _a[k];
-            float ang = phase + (k + (_a[k + 16] - 0.5f) * 0.35f) * step;
+            float len = 0.7f + 0.28f * _layout[k];
+            float ang = phase + (k + (_layout[k + 16] - 0.5f) * 0.35f) * step;
             float da = Mathf.Abs(th - ang);
             da = Mathf.Min(da - Mathf.Floor(da), 1f - (da - Mathf.Floor(da)));
             float w = 0.03f * (1f - 0.6f * r);
@@ -153,7 +153,7 @@ public static class WebTextures
         float f = between - Mathf.Floor(between);
         for (int j = 0; j < 3; j++)
         {
-            float rj = 0.28f + 0.2f * j + 0.05f * _a[j + 32];
+            float rj = 0.28f + 0.2f * j + 0.05f * _layout[j + 32];
             float ringR = rj * (1f - 0.1f * Mathf.Sin(f * (float)Math.PI));
             line = Mathf.Max(line, 0.85f * Mathf.Clamp01(1f - Mathf.Abs(r - ringR) / 0.012f));
         }
