@@ -134,7 +134,7 @@ public static class WebShots
         s.SplatWall = WebLook.PlaceSplat(wall, normal, null, b.Fast ? 0.3f : 0.16f, b.Skin);
         s.Joint = TetherJoint(rb, local, wall, b.Fast);
         _tethers.Add(s);
-        Net.Strand(6, s.Key, rb, local, wall, normal, life, b.Fast);
+        Net.Strand(WebEventData.Tether, s.Key, rb, local, wall, normal, life, b.Fast);
         while (_tethers.Count > MaxTethers) Drop(_tethers, 0);
     }
 

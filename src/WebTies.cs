@@ -26,7 +26,7 @@ public static class WebTies
             s.Joint.maxDistance = Vector3.Distance(body.transform.TransformPoint(local), wall);
         }
         _all.Add(s);
-        Net.Strand(5, s.Key, body, local, wall, normal, life, true);
+        Net.Strand(WebEventData.Tie, s.Key, body, local, wall, normal, life, true);
         while (_all.Count > Max) WebShots.Drop(_all, 0);
     }
 
