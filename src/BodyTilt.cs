@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BoneLib;
 using HarmonyLib;
-using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppSLZ.Marrow;
 using Il2CppSLZ.VRMK;
 using UnityEngine;

@@ -68,7 +68,7 @@ namespace UnityEngine
         static void Chunk(Stream s, string type, byte[] data)
         {
             var b = new byte[data.Length + 12];
-            BinaryPrimitives.WriteUInt32BigEndian(b.AsSpan(0), (uint)data.Length);
+            BinaryPrimitives.WriteUInt32BigEndian(b, (uint)data.Length);
             for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
             data.CopyTo(b, 8);
             BinaryPrimitives.WriteUInt32BigEndian(b.AsSpan(8 + data.Length), Crc(b, 4, data.Length + 4));
@@ -96,7 +96,7 @@ namespace UnityEngine
             var ms = new MemoryStream();
             ms.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
             var hdr = new byte[13];
-            BinaryPrimitives.WriteUInt32BigEndian(hdr.AsSpan(0), (uint)w); BinaryPrimitives.WriteUInt32BigEndian(hdr.AsSpan(4), (uint)h);
+            BinaryPrimitives.WriteUInt32BigEndian(hdr, (uint)w); BinaryPrimitives.WriteUInt32BigEndian(hdr.AsSpan(4), (uint)h);
             hdr[8] = 8; hdr[9] = (byte)(alpha ? 6 : 2);
             Chunk(ms, "IHDR", hdr);
             Chunk(ms, "IDAT", z.ToArray());
